@@ -1,0 +1,412 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using BrineRa.MaintenancePro.ProcedureEditor.Controls;
+using BrineRa.MaintenancePro.ProcedureEditor.Data;
+using System.Text.RegularExpressions;
+
+namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
+{
+	public static class CalculateHelperEx
+	{
+		public static string CalculateStepDisplayNumber(IProcedureStep currentStep)
+		{
+			IProcedureStep step = currentStep;
+			IStepCollection collection = step.Parent;
+			List<string> numbers = new List<string>();
+			// Walks up through enclosing procedure steps, collecting their numbers from innermost
+			// to outermost; a top-level step has no such parent.
+			while (collection is IProcedureStep)
+			{
+				numbers.Add((collection as IProcedureStep).StepNumber);
+				collection = (collection as IProcedureStep).Parent;
+			}
+			// For example, parents numbered 2 and 3 with this step at 4 give "2/3/4"; a step with
+			// no numbered parent gives just "4".
+			numbers.Reverse();
+			string number = string.Join("/", numbers);
+			if (number.Length > 0)
+			{
+				number += "/";
+			}
+			return number + currentStep.StepNumber;
+		}
+
+
+		/// <summary>
+		/// Calculates the step numbers for the procedure
+		/// </summary>
+		public static Task<IEnumerable<CalculateError>> Calculate(Procedure procedure)
+		{
+			// Runs on a worker thread; ToList forces the whole lazy chain there, so the
+			// step-number changes happen before the task completes.
+			return Task.Factory.StartNew<IEnumerable<CalculateError>>(() => CalculateTopLevel(procedure).ToList());
+		}
+
+		private static IEnumerable<CalculateError> CalculateTopLevel(Procedure procedure)
+		{
+			foreach (CalculateError error in InternalCalculate(procedure))
+			{
+				yield return error;
+			}
+			//If any steps remain that are not linked validate that they exist as independant steps
+			foreach (IProcedureStep step in procedure.AllSteps.Where(i => i.StepNumber == null))
+			{
+				yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning, ErrorCode.Validation_Warning_4);
+			}
+
+			foreach (var error in CalculateExportReportErrors(procedure))
+			{
+				yield return error;
+			}
+		}
+
+		private static IEnumerable<CalculateError> CalculateExportReportErrors(Procedure procedure)
+		{
+			if (procedure.ExportReport == false)
+			{
+				//Not Exporting a report therefor no validation will be done
+				yield break;
+			}
+
+			// A letter followed by 3 to 10 letters or digits, so names are 4 to 11 characters
+			// long.
+			Regex reportNameRegex = new Regex(@"^([a-zA-Z])([a-zA-Z0-9]){3,10}$");
+			// A null report name is checked as an empty string, which always fails the pattern.
+			if (!reportNameRegex.IsMatch(procedure.ReportName ?? ""))
+			{
+				yield return new CalculateError(procedure.ID, CalculateError.CalculateErrorType.Error_Link_InvalidLink,
+					false, ErrorCode.Validation_Report_Name);
+			}
+		}
+
+		private static IEnumerable<CalculateError> InternalCalculate(Procedure procedure)
+		{
+			foreach (IProcedureStep step in procedure)
+			{
+				// Every step is reset to null first, because a null number is the "not reached"
+				// mark that the visit check and the later warning both rely on.
+				step.StepNumber = null;
+			}
+			IStartStep procedureStart = procedure.StartStep;
+			if (procedureStart == null)
+			{
+				yield return new CalculateError(procedure.ID, CalculateError.CalculateErrorType.Error, false, ErrorCode.Validation_Error_15);
+			}
+			else
+			{
+				List<CalculateInstance> deferredSteps = new List<CalculateInstance>();
+
+				foreach (CalculateError step in CalculateStep(procedureStart, deferredSteps))
+				{
+					yield return step;
+				}
+
+				// The queue is first in, first out, and it grows while draining because
+				// CalculateStep keeps adding branches and nested procedures.
+				while (deferredSteps.Count > 0)
+				{
+					CalculateInstance currentStep = deferredSteps[0];
+					deferredSteps.RemoveAt(0);
+					// Procedure entries were already visited by CalculateStep, so only their inner
+					// steps are walked, through the recursive call below.
+					if (!currentStep.IsProcedure)
+					{
+						foreach (CalculateError step in CalculateStep(currentStep.StepToCalculate, deferredSteps))
+						{
+							yield return step;
+						}
+					}
+
+					// A plain branch target that is itself a Procedure is also walked into here,
+					// after CalculateStep has queued it as a procedure entry.
+					if ((currentStep.StepToCalculate as Procedure) != null)
+					{
+						foreach (CalculateError step in InternalCalculate(currentStep.StepToCalculate as Procedure))
+						{
+							yield return step;
+						}
+					}
+				}
+				foreach (CalculateError step in ValidateProcedure(procedure))
+				{
+					yield return step;
+				}
+			}
+
+		}
+
+		private static IEnumerable<CalculateError> CalculateStep(IProcedureStep startStep, List<CalculateInstance> deferredSteps)
+		{
+			IProcedureStep step = startStep;
+			while (step != null)
+			{
+				// A step that already has a number was visited through another path, so the walk
+				// along this chain ends here.
+				if (step.StepNumber != null)
+				{
+					break;
+				}
+
+				//Indicate we have visited this step
+				step.StepNumber = "";
+
+				foreach (var validateResult in ValidateStep(step))
+				{
+					yield return validateResult;
+				}
+
+				//check if we have a procedure step.
+				//Schedule this procedure step for processing
+				//only validate procedures once to avoid recursive looping
+				if (step is Procedure)
+				{
+					deferredSteps.Add(new CalculateInstance()
+					{
+						StepToCalculate = step,
+						IsProcedure = true
+					});
+				}
+				// Only the first connection of the primary type is followed inline; every other
+				// connection is queued below so branches are walked after the main chain.
+				var primaryLink = ((IConnectionList)step).ConnectionList
+					.Where(s => s.ConnectionType == ((IConnectionList)step).PrimaryConnectionType)
+					.FirstOrDefault();
+
+				//Add other links to the queue to be processed later
+				var step1 = step;
+				// step1 is copied so the deferred lambdas see this step rather than the loop
+				// variable, which changes before the query is enumerated.
+				deferredSteps.AddRange(
+					((IConnectionList)step).ConnectionList
+					.Select(s => new { s = s, stepObj = step1.Parent.GetStep(s.SinkConnection) })
+					.Where(c => c.s.ConnectionType != ((IConnectionList)step1).PrimaryConnectionType)
+					.Select(c => new CalculateInstance()
+					{
+						StepToCalculate = c.stepObj
+					}));
+
+				//clear the reference to step then reaquire it if we have a link and the number is empty
+				if (primaryLink != null)
+				{
+					// reload stepObj so we can determine if it has been numbered
+					step = step.Parent.GetStep(primaryLink.SinkConnection);
+					// the link is in another procedure and has been marked
+					if (step?.StepNumber != null)
+						step = null;
+				}
+				else
+				{
+					step = null;
+				}
+			} //while !=null
+		}
+		private static IEnumerable<CalculateError> ValidateProcedure(Procedure procedure)
+		{
+			// Only the first StartStep counts as the entry; each additional StartStep is reported.
+			var allItems = procedure.Where(s => s is StartStep).ToArray();
+			var startStep = allItems.FirstOrDefault();
+
+			foreach (IProcedureStep item in allItems.Where(item => item != startStep))
+			{
+				//Not reachable
+				yield return new CalculateError(item, CalculateError.CalculateErrorType.Error, ErrorCode.Validation_Warning_16);
+			}
+
+
+			//Make sure we have a terminate group step
+			if (!procedure.OfType<TerminateGroupStep>().Select(s => s).Any())
+			{
+				yield return new CalculateError(procedure.ID, CalculateError.CalculateErrorType.Error, false, ErrorCode.Validation_Warning_17)
+				{
+					Step = procedure as IProcedureStep
+				};
+			}
+
+			foreach (CalculateError error in ValidateStep_Report(procedure))
+			{
+				yield return error;
+			}
+		}
+
+		private static IEnumerable<CalculateError> ValidateStep(IProcedureStep step)
+		{
+			//Check Max connections
+			if (((IConnectionList)step).ConnectionCount < (((IConnectionList)step).MaxConnections ?? 0))
+			{
+				yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning_NoLocation,
+					ErrorCode.Validation_Warning_5);
+			}
+
+			foreach (var error in ValidateStep_Input(step))
+			{
+				yield return error;
+			}
+
+			foreach (var error in ValidateStep_Link(step))
+			{
+				yield return error;
+			}
+
+			if (!(step is Procedure) && string.IsNullOrEmpty(step.Title))
+			{
+				yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning, ErrorCode.Validation_Error_8, true);
+			}
+
+			// A step that allows no connections has nothing further to check.
+			if (((IConnectionList)step).MaxConnections == 0)
+			{
+				yield break;
+			}
+
+			// Each type in ConnectionTypeOrder must occur exactly once: none gives warning 10,
+			// more than one gives warning 11.
+			if (((IConnectionList)step).ConnectionTypeOrder != null && ((IConnectionList)step).MaxConnections > 0)
+			{
+				foreach (string connectionType in ((IConnectionList)step).ConnectionTypeOrder)
+				{
+					string type = connectionType;
+					var conns = ((IConnectionList)step).ConnectionList.Where(i => i.ConnectionType == type).ToArray();
+
+					//The connection type should have exactly one instance per connection type
+					if (!conns.Any())
+					{
+						//missing connection type
+						yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning_NoLocation, ErrorCode.Validation_Warning_10)
+						{
+							MessageParameter = connectionType
+						};
+					}
+					else if (conns.Length > 1)
+					{
+						//too many connections
+						yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning_NoLocation, ErrorCode.Validation_Warning_11)
+						{
+							MessageParameter = connectionType
+						};
+					}
+
+				}
+			}
+
+			if (((IConnectionList)step).ConnectionTypeOrder == null)
+			{
+				yield break;
+			}
+
+			string[] connectionTypes = ((IConnectionList)step).ConnectionTypeOrder as string[] ?? ((IConnectionList)step).ConnectionTypeOrder.ToArray();
+			if (!connectionTypes.Any())
+			{
+				yield break;
+			}
+
+			// If the primary type appears in the order, the primary connection is valid and
+			// nothing is left to report.
+			if (connectionTypes.Contains(((IConnectionList)step).PrimaryConnectionType))
+			{
+				yield break;
+			}
+
+			//If we have a decision step
+			//Validate that we have no connections without a ConnectionType
+			if (step is DecisionStep)
+			{
+				// A decision step with a connection lacking a type gets warning 10 and never
+				// warning 12.
+				if (((IConnectionList)step).ConnectionList.Any(i => string.IsNullOrEmpty(i.ConnectionType)))
+				{
+					yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning_NoLocation,
+						ErrorCode.Validation_Warning_10);
+				}
+			}
+
+
+			//Otherwise we don't have a valid primary connection type
+			if (step is DecisionStep)
+			{
+				yield break;
+			}
+			var typesString = connectionTypes.Select(n => n.ToString());
+			yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning_NoLocation,
+				ErrorCode.Validation_Warning_12)
+			{
+				MessageParameter = string.Join(",", typesString)
+			};
+		}
+
+		/// <summary>
+		/// Reports must be a single linear chain: no nested collections, no links, no branching and
+		/// no decision steps.
+		/// </summary>
+		private static IEnumerable<CalculateError> ValidateStep_Report(Procedure reportStep)
+		{
+			if (!reportStep.IsReport)
+			{
+				yield break;
+			}
+
+			foreach (var step in reportStep)
+			{
+				//Report should not have child steps
+				if (step is IStepCollection)
+				{
+					yield return new CalculateError(step, CalculateError.CalculateErrorType.Error_Link_InvalidLink, ErrorCode.Validation_Warning_13);
+				}
+
+				//Report should not have links
+				if (step is LinkStep)
+				{
+					yield return new CalculateError(step, CalculateError.CalculateErrorType.Error_Link_InvalidLink, ErrorCode.Validation_Warning_14);
+				}
+
+				//This step should not branch
+				if (((IConnectionList)step).MaxConnections > 1)
+				{
+					yield return new CalculateError(step, CalculateError.CalculateErrorType.Error_Link_InvalidLink, ErrorCode.Validation_Warning_18);
+				}
+
+				//Decision step should not be included
+				if (step is DecisionStep)
+				{
+					yield return new CalculateError(step, CalculateError.CalculateErrorType.Error_Link_InvalidLink, ErrorCode.Validation_Warning_18);
+				}
+			}
+		}
+
+		private static IEnumerable<CalculateError> ValidateStep_Link(IProcedureStep step)
+		{
+			LinkStep linkStep = step as LinkStep;
+			if (linkStep == null)
+			{
+				yield break;
+			}
+
+			// A link step whose WorkflowID is Guid.Empty has no target workflow.
+			if (linkStep.WorkflowID == Guid.Empty)
+			{
+				yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning, ErrorCode.Validation_Error_12);
+			}
+		}
+
+		private static IEnumerable<CalculateError> ValidateStep_Input(IProcedureStep step)
+		{
+			InputStep inputStep = step as InputStep;
+			if (inputStep == null)
+			{
+				yield break;
+			}
+
+		}
+
+		/// <summary>
+		/// A queued visit; IsProcedure marks a Procedure whose own steps still need walking.
+		/// </summary>
+		internal class CalculateInstance
+		{
+			internal IProcedureStep StepToCalculate { get; set; }
+			internal bool IsProcedure { get; set; }
+		}
+	}
+}
