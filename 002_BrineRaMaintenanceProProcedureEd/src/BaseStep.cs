@@ -224,7 +224,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
 
         /// <inheritdoc />
         [Browsable(false)]
-        public IEnumerable<StepConnection> ConnectionList => _connectionList;
+        public ICollection<StepConnection> ConnectionList => _connectionList;
 
         /// <inheritdoc />
         public virtual XElement Serialize()

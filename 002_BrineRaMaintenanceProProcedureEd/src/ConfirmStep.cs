@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Linq;
-using BrineRa.MaintenancePro.ProcedureEditor.Data.Annotations;
 
 namespace BrineRa.MaintenancePro.ProcedureEditor.Data
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Xml.Linq;
-using BrineRa.MaintenancePro.ProcedureEditor.Data.Annotations;
 
 namespace BrineRa.MaintenancePro.ProcedureEditor.Data
 {

@@ -80,7 +80,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
         }
         #endregion
 
-        [Browsable(false)] public Guid ID { get; set; }
+        [Browsable(false)] public override Guid ID { get; set; }
         [Browsable(false)] public IStepCollection Parent { get; private set; }
         /// <summary>
         /// This counts terminate-group children, duplicates included. Two terminate steps give 2.
@@ -114,7 +114,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
 
         [Browsable(false)]
         public int[] StepNumberParts { get; private set; }
-        [Browsable(false)] public DesignerData DesignerData { get; set; }
+        [Browsable(false)] public override DesignerData DesignerData { get; set; }
         [Browsable(false)]
         public string DisplayName {
             get { return StepUtilities.GetDisplayName(this, "Group"); }
@@ -131,9 +131,11 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
                            where terminateGroupStep != null
                            select terminateGroupStep.ConnectionType;
             }
+            // The exits follow the terminate-group children, so there is nothing to store.
+            set { }
         }
         [Browsable(false)]
-        public IEnumerable<StepConnection> ConnectionList {
+        public ICollection<StepConnection> ConnectionList {
             get {
                 return _connectionList;
             }

@@ -10,7 +10,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
 		int? MaxConnections { get; }
 		IEnumerable<string> ConnectionTypeOrder { get; set; }
 		string PrimaryConnectionType { get; }
-		IEnumerable<StepConnection> ConnectionList { get; }
+		ICollection<StepConnection> ConnectionList { get; }
 		int ConnectionCount { get; }
 	}
 }

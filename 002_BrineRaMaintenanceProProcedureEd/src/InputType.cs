@@ -15,6 +15,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
 		Signature,
 		Annotation,
 		Selection,
-		Checklist
+		Checklist,
+		ShoppingList
 	}
 }

@@ -29,7 +29,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
         /// connections rebuilt, pointing between clones. A connection whose sink lies outside the
         /// set is not copied.
         /// </summary>
-        public static System.Collections.Generic.IEnumerable<IProcedureStep> DuplicateStep(System.Collections.Generic.IEnumerable<IProcedureStep> steps, IStepCollection newParent = null)
+        public static System.Collections.Generic.IEnumerable<IProcedureStep> DuplicateStep(this System.Collections.Generic.IEnumerable<IProcedureStep> steps, IStepCollection newParent = null)
         {
             var clonedIds = new System.Collections.Generic.List<IProcedureStep>();
             var stepIDs = new System.Collections.Generic.Dictionary<Guid, Guid>();
@@ -190,7 +190,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
         /// <summary>
         /// For example, baseName "Pump" and an empty Title give "(Pump) (blank)".
         /// </summary>
-        internal static string GetDisplayName(IProcedureStep procStep, string baseName)
+        internal static string GetDisplayName(IProcedureStep procStep, string baseName = null)
         {
             var preamble = string.IsNullOrEmpty(baseName) ? "" : $"({baseName}) ";
             return $"{preamble}{(string.IsNullOrEmpty(procStep.Title) ? "(blank)" : procStep.Title)}";

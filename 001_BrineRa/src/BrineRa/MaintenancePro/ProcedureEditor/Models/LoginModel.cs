@@ -10,7 +10,6 @@ using IdentityModel.OidcClient;
 using BrineRa.MaintenancePro.ProcedureEditor.Controls;
 using BrineRa.MaintenancePro.ProcedureEditor.Login;
 using BrineRa.MaintenancePro.ProcedureEditor.Properties;
-using BrineRa.MaintenancePro.ProcedureEditor.Security;
 using Newtonsoft.Json;
 
 namespace BrineRa.MaintenancePro.ProcedureEditor.Models

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using BrineRa.MaintenancePro.ProcedureEditor.Helper;
 using BrineRa.MaintenancePro.ProcedureEditor.Properties;
 using BrineRa.MaintenancePro.ProcedureEditor.Data;
 

@@ -1,0 +1,6 @@
+namespace BrineRa.MaintenancePro.ProcedureEditor.Data
+{
+    public interface IStartStep : IProcedureStep
+    {
+    }
+}
