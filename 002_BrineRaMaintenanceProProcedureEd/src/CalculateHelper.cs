@@ -47,8 +47,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
             if (string.IsNullOrEmpty(procedure.Description))
                 yield return new CalculateError(procedure.ID, CalculateError.CalculateErrorType.Procedure, true,
                     ErrorCode.MissingWorkflowDescription);
-            // This must run before the orphan check. It resets every StepNumber to null and sets
-            // "" on each step it reaches, so a step still null afterwards was never reached from
+            // This must run before the orphan check. It resets every StepNumber to null and
+            // numbers each step it reaches, so a step still null afterwards was never reached from
             // the start step.
             foreach (var item in InternalCalculate(procedure))
             {
@@ -160,8 +160,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
                     break;
                 }
 
-                // "" marks the step as visited; it is not a display number.
-                step.StepNumber = "";
+                // Steps are numbered in the order they are reached on their own level (InternalCalculate
+                // reset that level to null), which also marks them as visited.
+                step.StepNumber = (step.Parent.Count(s => s.StepNumber != null) + 1).ToString();
                 foreach (var i in ValidateStep(step))
                 {
                     yield return i;
