@@ -1,6 +1,7 @@
 using BrineRa.MaintenancePro.ProcedureEditor.Data;
 using BrineRa.MaintenancePro.ProcedureEditor.Data.Capabilities;
 using BrineRa.MaintenancePro.ProcedureEditor.Detail;
+using BrineRa.MaintenancePro.ProcedureEditor.Printing;
 using BrineRa.MaintenancePro.ProcedureEditor.Properties;
 using BrineRa.MaintenancePro.ProcedureEditor.Publishing;
 using Microsoft.Win32;
@@ -14,6 +15,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Documents;
 using System.Windows.Input;
 using WpfApplication = System.Windows.Application;
 
@@ -194,6 +196,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
             this.CommandBindings.Add(new CommandBinding(ApplicationCommands.Open, OpenProcedure_Executed));
             this.CommandBindings.Add(new CommandBinding(ApplicationCommands.Close, CloseProcedure_Executed, ProcedureCommand_CanExecute));
             this.CommandBindings.Add(new CommandBinding(ApplicationCommands.Save, SaveProcedure_Executed, ProcedureCommand_CanExecute));
+            this.CommandBindings.Add(new CommandBinding(ApplicationCommands.Print, Print_Executed, ProcedureCommand_CanExecute));
             this.CommandBindings.Add(new CommandBinding(ProcedureCommands.OpenGroup, OpenGroup_Executed));
             this.CommandBindings.Add(new CommandBinding(ProcedureCommands.Validate, ValidateCommand_Executed, ProcedureCommand_CanExecute));
             this.CommandBindings.Add(new CommandBinding(ProcedureCommands.ValidateOptions, ValidateOptions_Executed, ProcedureCommand_CanExecute));
@@ -665,6 +668,25 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
             // do not count.
             var publishModel = new PublishWorkflowModel(this.CurrentProcedure, !this.ValidationViewModel.ValidationErrors.Where(c => !c.IsWarning).Any());
             await publishModel.ExecuteAsync(default(System.Threading.CancellationToken));
+        }
+
+        private async void Print_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            // Validation renumbers the steps, which the printout is ordered and titled by.
+            await ValidateWorkflow();
+            WorkflowConverter.ResourceDictionary = new ResourceDictionary { Source = new Uri("pack://application:,,,/Printing/PrintTemplates.xaml") };
+            // The document is built before the dialog opens: the text bindings of its templates
+            // attach while the dialog is shown.
+            var document = WorkflowConverter.ConvertToXps(this.CurrentProcedure);
+            var dialog = new System.Windows.Controls.PrintDialog();
+            if (dialog.ShowDialog() == true)
+            {
+                var paginator = ((IDocumentPaginatorSource)document).DocumentPaginator;
+                // One column across the printable area.
+                paginator.PageSize = new Size(dialog.PrintableAreaWidth, dialog.PrintableAreaHeight);
+                document.ColumnWidth = dialog.PrintableAreaWidth;
+                dialog.PrintDocument(paginator, DocumentTitle);
+            }
         }
 
         public void Logout_Executed(object sender, ExecutedRoutedEventArgs e)

@@ -9,7 +9,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Printing
     public class InputStepDisplayBoxConverter : IValueConverter
     {
         /// <summary>
-        /// Visible for Bool, Numeric and String input steps, and Collapsed for any other input
+        /// Visible for Selection, Numeric and Text input steps, and Collapsed for any other input
         /// type. A value that is not an InputStep yields false rather than a Visibility.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -19,9 +19,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Printing
             if (step == null)
                 return false;
 
-            return (step.InputType == InputType.Bool ||
+            return (step.InputType == InputType.Selection ||
                step.InputType == InputType.Numeric ||
-               step.InputType == InputType.String) ? Visibility.Visible : Visibility.Collapsed;
+               step.InputType == InputType.Text) ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>

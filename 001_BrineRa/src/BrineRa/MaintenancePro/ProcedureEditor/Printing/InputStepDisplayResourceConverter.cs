@@ -9,8 +9,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Printing
     public class InputStepDisplayResourceConverter : IValueConverter
     {
         /// <summary>
-        /// Visible for Picture, Sketch and List input steps, and Collapsed for any other input
-        /// type. A value that is not an InputStep yields false rather than a Visibility.
+        /// Visible for Photo, Annotation and Checklist input steps, and Collapsed for any other
+        /// input type. A value that is not an InputStep yields false rather than a Visibility.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -19,9 +19,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Printing
             if (step == null)
                 return false;
 
-            return (step.InputType == InputType.Picture ||
-                step.InputType == InputType.Sketch ||
-                step.InputType == InputType.List ) ? Visibility.Visible : Visibility.Collapsed;
+            return (step.InputType == InputType.Photo ||
+                step.InputType == InputType.Annotation ||
+                step.InputType == InputType.Checklist ) ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>
