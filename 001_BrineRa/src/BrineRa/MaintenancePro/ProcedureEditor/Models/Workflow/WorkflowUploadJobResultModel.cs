@@ -1,0 +1,7 @@
+namespace BrineRa.MaintenancePro.ProcedureEditor.Models.Workflow
+{
+    public class WorkflowUploadJobResultModel
+    {
+        public string ID { get; set; }
+    }
+}
