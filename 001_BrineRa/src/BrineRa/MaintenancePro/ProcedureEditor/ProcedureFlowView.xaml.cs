@@ -44,6 +44,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
             AddHandler(Connector.ConnectorAddRequestedEvent, new RoutedEventHandler(Connector_AddRequested));
             zoomSlider.ValueChanged += zoomSlider_ValueChanged;
             MyDesigner.ZoomValue = zoomSlider.Value;
+
+            _addStepBinding = new CommandBinding(ProcedureCommands.AddStep, (s, e) => AddStep((string)e.Parameter));
+            _dropResourceCommand = new RelayCommand(p => DropResource((DropResourceEventArgs)p));
         }
 
         private void Copy_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -235,6 +238,12 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
             {
                 LayoutProcedure();
             }
+            else if (_activeProcedure != null)
+            {
+                // Loaded again after Unloaded, which stopped listening to the model's connections.
+                _activeProcedure.ConnectionsChanged -= CurrentProcedure_ConnectionsChanged;
+                _activeProcedure.ConnectionsChanged += CurrentProcedure_ConnectionsChanged;
+            }
 
             if (obj != null)
             {
@@ -245,6 +254,12 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
             // and unsubscribed on Unloaded, so the handlers do not keep an unloaded view alive.
             Procedure.SaveRequested += Procedure_SaveRequested;
             Procedure.RefreshRequested += Procedure_RefreshRequested;
+
+            // The toolbox sits in another pane, so its AddStep reaches this view through the
+            // window while the view is loaded. Files dropped on a step come to the loaded view too.
+            _window = Window.GetWindow(this);
+            _window?.CommandBindings.Add(_addStepBinding);
+            DesignerItem.DropResourceCommand = _dropResourceCommand;
         }
 
         private void ProcedureFlowView_Unloaded(object sender, RoutedEventArgs e)
@@ -257,7 +272,14 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
 
             Procedure.SaveRequested -= Procedure_SaveRequested;
             Procedure.RefreshRequested -= Procedure_RefreshRequested;
+
+            _window?.CommandBindings.Remove(_addStepBinding);
+            _window = null;
         }
+
+        private Window _window;
+        private readonly CommandBinding _addStepBinding;
+        private readonly ICommand _dropResourceCommand;
 
         #region Zooming
 
@@ -395,7 +417,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
 
         private bool _pendingLoad;
         private Procedure _activeProcedure;
-        private static readonly DependencyProperty CurrentProcedureProperty =
+        public static readonly DependencyProperty CurrentProcedureProperty =
             DependencyProperty.Register("CurrentProcedure", typeof(Procedure), typeof(ProcedureFlowView),
                                           new PropertyMetadata(CurrentProcedure_Changed));
 
@@ -411,7 +433,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
         }
         #region Error Highlighting
 
-        private static readonly DependencyProperty ErrorListProperty =
+        public static readonly DependencyProperty ErrorListProperty =
             DependencyProperty.Register("ErrorList", typeof(object), typeof(ProcedureFlowView),
                                           new PropertyMetadata(ErrorList_Changed));
 
@@ -443,7 +465,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
             RefreshSteps();
         }
 
-        private static readonly DependencyProperty SelectedObjectProperty =
+        public static readonly DependencyProperty SelectedObjectProperty =
             DependencyProperty.Register("SelectedObject", typeof(object), typeof(ProcedureFlowView),
                                           new PropertyMetadata(SelectedObject_Changed));
 
@@ -556,6 +578,17 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
 
             CurrentProcedure.AddStep(stepInstance);
             AddElement(stepInstance);
+        }
+
+        /// <summary>
+        /// Files dropped on a step become its assets, stored as the step view's asset browser does.
+        /// </summary>
+        private void DropResource(DropResourceEventArgs args)
+        {
+            if (!(CurrentProcedure?.GetStep(args.ID) is BaseStep step)) return;
+
+            foreach (var file in args.Files)
+                step.Assets.Add(Models.Workspace.This.ResourceViewModel.AddResource(file));
         }
 
         public DesignerItem AddElement(IProcedureStep step)
@@ -736,6 +769,10 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
             {
                 case NotifyCollectionChangedAction.Remove:
                     {
+                        // While an arrow's end is moved the model takes the connection off its old
+                        // source step; the arrow itself stays.
+                        if (_pendingLoad) break;
+
                         // Only the first removed item is handled. A model connection with no
                         // matching canvas element is ignored.
                         var oldConn = e.OldItems[0] as StepConnection;

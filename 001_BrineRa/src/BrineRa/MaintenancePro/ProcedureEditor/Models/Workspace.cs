@@ -39,6 +39,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
         string _workflowLocation;
         bool _hasSaved;
         public static Workspace This => _this;
+        public static bool ShouldLogout => _shouldLogout;
 
         /// <summary>
         /// The single instance is built and wired up when the type is first used, and then reached
@@ -489,18 +490,25 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
 
         /// <summary>
         /// _shouldLogout is set before shutdown so exit handling can tell a logout from a plain
-        /// exit. A new instance of the executable is then started.
+        /// exit. A new instance of the executable is then started, unless the exit was cancelled.
         /// </summary>
         private void ApplicationLogout_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             _shouldLogout = true;
             ApplicationExit_Executed(sender, e);
-            System.Diagnostics.Process.Start(System.Windows.Forms.Application.ExecutablePath);
+            if (_shouldLogout)
+            {
+                System.Diagnostics.Process.Start(System.Windows.Forms.Application.ExecutablePath);
+            }
         }
 
+        /// <summary>
+        /// Closing the main window, unlike Shutdown, lets its save question cancel the exit. The
+        /// application ends with that window.
+        /// </summary>
         private void ApplicationExit_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            WpfApplication.Current.Shutdown();
+            WpfApplication.Current.MainWindow.Close();
         }
 
         private void ProcedureCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -523,7 +531,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
         {
             if (CurrentProcedure != null)
             {
-                var test = await CalculateHelperEx.Calculate(this.CurrentProcedure);
+                var test = await CalculateHelper.Calculate(this.CurrentProcedure);
                 // OrderBy on the bool puts errors (false) before warnings (true), and keeps the
                 // calculated order within each group.
                 ValidationViewModel.ValidationErrors.SetItems(test.OrderBy(c => c.IsWarning));

@@ -54,7 +54,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 			//If any steps remain that are not linked validate that they exist as independant steps
 			foreach (IProcedureStep step in procedure.AllSteps.Where(i => i.StepNumber == null))
 			{
-				yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning, ErrorCode.Validation_Warning_4);
+				yield return new CalculateError(step, CalculateError.CalculateErrorType.Step, ErrorCode.OrphanStep);
 			}
 
 			foreach (var error in CalculateExportReportErrors(procedure))
@@ -77,8 +77,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 			// A null report name is checked as an empty string, which always fails the pattern.
 			if (!reportNameRegex.IsMatch(procedure.ReportName ?? ""))
 			{
-				yield return new CalculateError(procedure.ID, CalculateError.CalculateErrorType.Error_Link_InvalidLink,
-					false, ErrorCode.Validation_Report_Name);
+				yield return new CalculateError(procedure.ID, CalculateError.CalculateErrorType.Report,
+					false, ErrorCode.InvalidReportName);
 			}
 		}
 
@@ -93,7 +93,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 			IStartStep procedureStart = procedure.StartStep;
 			if (procedureStart == null)
 			{
-				yield return new CalculateError(procedure.ID, CalculateError.CalculateErrorType.Error, false, ErrorCode.Validation_Error_15);
+				yield return new CalculateError(procedure.ID, CalculateError.CalculateErrorType.Procedure, false, ErrorCode.NoStartStep);
 			}
 			else
 			{
@@ -212,14 +212,14 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 			foreach (IProcedureStep item in allItems.Where(item => item != startStep))
 			{
 				//Not reachable
-				yield return new CalculateError(item, CalculateError.CalculateErrorType.Error, ErrorCode.Validation_Warning_16);
+				yield return new CalculateError(item, CalculateError.CalculateErrorType.Procedure, ErrorCode.MultipleStartSteps);
 			}
 
 
 			//Make sure we have a terminate group step
 			if (!procedure.OfType<TerminateGroupStep>().Select(s => s).Any())
 			{
-				yield return new CalculateError(procedure.ID, CalculateError.CalculateErrorType.Error, false, ErrorCode.Validation_Warning_17)
+				yield return new CalculateError(procedure.ID, CalculateError.CalculateErrorType.Procedure, false, ErrorCode.NoTerminators)
 				{
 					Step = procedure as IProcedureStep
 				};
@@ -236,8 +236,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 			//Check Max connections
 			if (((IConnectionList)step).ConnectionCount < (((IConnectionList)step).MaxConnections ?? 0))
 			{
-				yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning_NoLocation,
-					ErrorCode.Validation_Warning_5);
+				yield return new CalculateError(step, CalculateError.CalculateErrorType.Connections,
+					ErrorCode.NotEnoughConnections);
 			}
 
 			foreach (var error in ValidateStep_Input(step))
@@ -252,7 +252,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 
 			if (!(step is Procedure) && string.IsNullOrEmpty(step.Title))
 			{
-				yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning, ErrorCode.Validation_Error_8, true);
+				yield return new CalculateError(step, CalculateError.CalculateErrorType.Step, ErrorCode.BlankStepTitle, true);
 			}
 
 			// A step that allows no connections has nothing further to check.
@@ -261,8 +261,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 				yield break;
 			}
 
-			// Each type in ConnectionTypeOrder must occur exactly once: none gives warning 10,
-			// more than one gives warning 11.
+			// Each type in ConnectionTypeOrder must occur exactly once: none gives MissingConnection,
+			// more than one gives MultipleConnections.
 			if (((IConnectionList)step).ConnectionTypeOrder != null && ((IConnectionList)step).MaxConnections > 0)
 			{
 				foreach (string connectionType in ((IConnectionList)step).ConnectionTypeOrder)
@@ -274,7 +274,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 					if (!conns.Any())
 					{
 						//missing connection type
-						yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning_NoLocation, ErrorCode.Validation_Warning_10)
+						yield return new CalculateError(step, CalculateError.CalculateErrorType.Connections, ErrorCode.MissingConnection)
 						{
 							MessageParameter = connectionType
 						};
@@ -282,7 +282,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 					else if (conns.Length > 1)
 					{
 						//too many connections
-						yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning_NoLocation, ErrorCode.Validation_Warning_11)
+						yield return new CalculateError(step, CalculateError.CalculateErrorType.Connections, ErrorCode.MultipleConnections)
 						{
 							MessageParameter = connectionType
 						};
@@ -313,12 +313,12 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 			//Validate that we have no connections without a ConnectionType
 			if (step is DecisionStep)
 			{
-				// A decision step with a connection lacking a type gets warning 10 and never
-				// warning 12.
+				// A decision step with a connection lacking a type gets MissingConnection and never
+				// ConnectionMismatch.
 				if (((IConnectionList)step).ConnectionList.Any(i => string.IsNullOrEmpty(i.ConnectionType)))
 				{
-					yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning_NoLocation,
-						ErrorCode.Validation_Warning_10);
+					yield return new CalculateError(step, CalculateError.CalculateErrorType.Connections,
+						ErrorCode.MissingConnection);
 				}
 			}
 
@@ -329,8 +329,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 				yield break;
 			}
 			var typesString = connectionTypes.Select(n => n.ToString());
-			yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning_NoLocation,
-				ErrorCode.Validation_Warning_12)
+			yield return new CalculateError(step, CalculateError.CalculateErrorType.Connections,
+				ErrorCode.ConnectionMismatch)
 			{
 				MessageParameter = string.Join(",", typesString)
 			};
@@ -352,25 +352,25 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 				//Report should not have child steps
 				if (step is IStepCollection)
 				{
-					yield return new CalculateError(step, CalculateError.CalculateErrorType.Error_Link_InvalidLink, ErrorCode.Validation_Warning_13);
+					yield return new CalculateError(step, CalculateError.CalculateErrorType.Report, ErrorCode.FormSubgroup);
 				}
 
 				//Report should not have links
 				if (step is LinkStep)
 				{
-					yield return new CalculateError(step, CalculateError.CalculateErrorType.Error_Link_InvalidLink, ErrorCode.Validation_Warning_14);
+					yield return new CalculateError(step, CalculateError.CalculateErrorType.Report, ErrorCode.FormLink);
 				}
 
 				//This step should not branch
 				if (((IConnectionList)step).MaxConnections > 1)
 				{
-					yield return new CalculateError(step, CalculateError.CalculateErrorType.Error_Link_InvalidLink, ErrorCode.Validation_Warning_18);
+					yield return new CalculateError(step, CalculateError.CalculateErrorType.Report, ErrorCode.FormMultipleOutcome);
 				}
 
 				//Decision step should not be included
 				if (step is DecisionStep)
 				{
-					yield return new CalculateError(step, CalculateError.CalculateErrorType.Error_Link_InvalidLink, ErrorCode.Validation_Warning_18);
+					yield return new CalculateError(step, CalculateError.CalculateErrorType.Report, ErrorCode.FormMultipleOutcome);
 				}
 			}
 		}
@@ -386,7 +386,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 			// A link step whose WorkflowID is Guid.Empty has no target workflow.
 			if (linkStep.WorkflowID == Guid.Empty)
 			{
-				yield return new CalculateError(step, CalculateError.CalculateErrorType.Warning, ErrorCode.Validation_Error_12);
+				yield return new CalculateError(step, CalculateError.CalculateErrorType.Step, ErrorCode.LinkNoWorkflow);
 			}
 		}
 
