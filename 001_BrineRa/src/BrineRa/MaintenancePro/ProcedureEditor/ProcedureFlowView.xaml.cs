@@ -133,6 +133,12 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
                     AddElement(copyStep);
                 }
 
+                // The copies' connections are already in the model: only their arrows are drawn.
+                _pendingLoad = true;
+                foreach (var conn in dupSteps.SelectMany(i => i.ConnectionList))
+                    MyDesigner.AddConnection(conn.ConnectionId, conn.SourceConnection, "Bottom", conn.SinkConnection, "Top").DataContext = conn;
+                _pendingLoad = false;
+
                 // ClearBand is called after all elements are placed, inside the
                 // disabled-processing scope.
                 MyDesigner.ClearBand();
