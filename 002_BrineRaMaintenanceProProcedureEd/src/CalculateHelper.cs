@@ -160,8 +160,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
                     break;
                 }
 
-                // Steps are numbered in the order they are reached on their own level (InternalCalculate
-                // reset that level to null), which also marks them as visited.
+                // Steps are numbered in the order they are reached on their own level
+                // (InternalCalculate reset that level to null), which also marks them as visited.
                 step.StepNumber = (step.Parent.Count(s => s.StepNumber != null) + 1).ToString();
                 foreach (var i in ValidateStep(step))
                 {
