@@ -54,7 +54,11 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
         [Category("Step")]
         public new string Title {
             get { return base.Title; }
-            set { base.Title = value; }
+            set {
+                if (base.Title == value) return;
+                base.Title = value;
+                OnPropertyChanged("DisplayName");
+            }
         }
  
         [Category("Workflow")]

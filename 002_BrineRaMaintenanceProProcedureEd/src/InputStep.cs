@@ -106,6 +106,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
 					// Any type change replaces the parameter with fresh defaults, so the earlier
 					// settings are lost.
 					Parameter = InputParameter.CreateNew(value);
+					SetConstraintConnection();
 				}
 			}
 		}

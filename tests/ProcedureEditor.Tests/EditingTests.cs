@@ -77,6 +77,23 @@ namespace ProcedureEditor.Tests
         }
 
         [Fact]
+        public void ChangingAnInputStepsTypeChangesItsExitsAtOnce()
+        {
+            var procedure = new Procedure();
+            var input = new InputStep(procedure);
+            var next = new ConfirmStep(procedure);
+            procedure.AddStep(input);
+            procedure.AddStep(next);
+            procedure.AddConnection(input.ID, next.ID, null, System.Guid.NewGuid());
+
+            input.InputType = InputType.Checklist;
+            Assert.Equal("Resolve", procedure.AddConnection(input.ID, next.ID, null, System.Guid.NewGuid()).ConnectionType);
+
+            input.InputType = InputType.Text;
+            Assert.Equal("", input.ConnectionList.Single().ConnectionType);
+        }
+
+        [Fact]
         public void AnArrowEndMovesToAnotherStepUnlessThatStepIsFull()
         {
             var procedure = Sample.Load();

@@ -240,15 +240,11 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
             // restored once the elements exist again.
             var obj = SelectedObject;
 
-            if (CurrentProcedure != null && !_hasLaidOut)
+            // Unloaded saved the layout and stopped listening to the model, which may have dropped
+            // connections since; every Loaded lays the procedure out again from the model.
+            if (CurrentProcedure != null)
             {
                 LayoutProcedure();
-            }
-            else if (_activeProcedure != null)
-            {
-                // Loaded again after Unloaded, which stopped listening to the model's connections.
-                _activeProcedure.ConnectionsChanged -= CurrentProcedure_ConnectionsChanged;
-                _activeProcedure.ConnectionsChanged += CurrentProcedure_ConnectionsChanged;
             }
 
             if (obj != null)
@@ -614,6 +610,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
             var template = System.Windows.Application.Current.Resources[TemplateHelper.GetTemplateForStep(step) ?? "Confirm_Template"] as UIElement;
 
             var item = MyDesigner.AddElement(step.ID, step, template, startPoint, designerSize);
+            // The placed rectangle is recorded, so a move or resize along one axis keeps the other.
+            step.DesignerData.Position = FromWindowsPoint(startPoint);
+            step.DesignerData.Size = new System.Drawing.Size((int)item.Width, (int)item.Height);
 
             //Events to save designer data:
             item.MouseDoubleClick += stepElem_MouseDoubleClick;
@@ -758,9 +757,6 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
             finally
             {
                 _pendingLoad = false;
-                // _hasLaidOut lets Loaded skip a second layout when the CurrentProcedure setter
-                // has already laid out a loaded view.
-                _hasLaidOut = true;
             }
 
             MyDesigner.Focus();
@@ -793,8 +789,6 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
                     break;
             }
         }
-
-        private bool _hasLaidOut;
 
         #endregion Loading
 

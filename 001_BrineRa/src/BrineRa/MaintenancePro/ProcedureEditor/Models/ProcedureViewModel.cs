@@ -16,6 +16,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
         {
             Procedure = procedure;
             Title = procedure.Title;
+            // Only a group's tab closes here; File > Close closes the workflow itself.
+            CanClose = procedure is GroupStep;
             SelectedObject = procedure;
             procedure.PropertyChanged += Procedure_PropertyChanged;
         }

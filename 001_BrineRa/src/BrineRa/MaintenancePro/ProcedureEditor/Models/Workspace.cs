@@ -571,7 +571,6 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
             // Each new workflow gets a fresh ID so it does not share one with the template. All
             // capability values are enabled by default.
             this.CurrentProcedure.ID = Guid.NewGuid();
-            this.CurrentProcedure.Author = "";
             this.CurrentProcedure.Title = System.IO.Path.GetFileNameWithoutExtension(procedurePath);
             this.CurrentProcedure.Capabilities = typeof(CapabilityType).GetEnumValues().OfType<CapabilityType>().ToArray();
             SaveProcedure();

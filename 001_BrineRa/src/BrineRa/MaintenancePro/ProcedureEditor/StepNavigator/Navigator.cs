@@ -154,9 +154,10 @@ public class Navigator : Canvas
 
         List<StepConnection>
             connections = CurrentStep.ConnectionList.ToList();
-        // Connections beyond MaxConnections are not drawn; with fewer connections than the maximum
-        // the remaining slots are skipped.
-        for (int i = 0; i < CurrentStep.MaxConnections; i++)
+        // Connections beyond MaxConnections are not drawn, and a step with no limit (a decision)
+        // has all of them drawn; with fewer connections than the maximum the remaining slots are
+        // skipped.
+        for (int i = 0; i < (CurrentStep.MaxConnections ?? connections.Count); i++)
             if (i < connections.Count)
             {
                 StepConnection conn = connections[i];
