@@ -114,7 +114,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
                     var currentStep = deferredSteps[0];
                     deferredSteps.RemoveAt(0);
                     // Entries queued as procedures were already validated when queued. Only their
-                    // inner steps remain, and the recursion below handles those.
+                    // inner steps remain, and the recursion below handles those. A branch target
+                    // that is a procedure is queued as such by CalculateStep, so it is walked into
+                    // once, from that entry.
                     if (!currentStep.IsProcedure)
                     {
                         foreach (var item in CalculateStep(currentStep.StepToCalculate, deferredSteps))
@@ -123,7 +125,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
                         }
                     }
 
-                    if (!(currentStep.StepToCalculate is Procedure calculate)) continue;
+                    if (!currentStep.IsProcedure || !(currentStep.StepToCalculate is Procedure calculate)) continue;
 
 
                     foreach (var item in InternalCalculate(calculate))

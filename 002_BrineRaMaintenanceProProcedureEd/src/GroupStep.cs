@@ -277,7 +277,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
             if (baseElement != null) {
                 DesignerData = Data.DesignerData.Deserialize(baseElement.Element("DesignerData"));
 
-                string title = null;
+                string title = Title;
                 BaseStep.DeserializeElement(baseElement.Element("Title"), ref title);
                 Title = title;
                 // If the element is absent, the current value is kept, which is "" on a new group.

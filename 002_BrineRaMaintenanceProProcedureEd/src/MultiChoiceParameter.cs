@@ -83,8 +83,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
             }
             catch { }
 
-            MaxSelection = Read(element.Element(nameof(MaxSelection)), 1);
-            MinSelection = Read(element.Element(nameof(MinSelection)), 1);
+            MaxSelection = Read<int?>(element.Element(nameof(MaxSelection)), 1);
+            MinSelection = Read<int?>(element.Element(nameof(MinSelection)), 1);
             FixedMode = Read(element.Element(nameof(FixedMode)), false);
         }
         public override XElement Serialize() {

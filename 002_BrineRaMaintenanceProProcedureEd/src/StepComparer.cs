@@ -31,8 +31,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
 			}
 
 			// When all shared parts match, the shorter number sorts first: parts [1,2] come before
-			// [1,2,1].
-			return (xS.Length < yS.Length) ? -1 : 1;
+			// [1,2,1]. Numbers with equal parts, such as "1.2" and "1.02", compare equal.
+			return xS.Length.CompareTo(yS.Length);
 		}
 
 		public int Compare(object x, object y)

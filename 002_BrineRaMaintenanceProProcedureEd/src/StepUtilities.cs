@@ -156,11 +156,11 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
                 if (p is ConfirmStep confirmStep
                     && (p as ConfirmStep)?.DisplayPercent < 100)
                 {
-                    // Next(0, 100) yields 0..99. With DisplayPercent 30, values 0..30 show the
-                    // step (31 of 100) and 31..99 skip it along its first connection. Skips can
+                    // Next(0, 100) yields 0..99. With DisplayPercent 30, values 0..29 show the
+                    // step (30 of 100) and 30..99 skip it along its first connection. Skips can
                     // chain.
                     var random = VirtualSupervisorRandom.Next(0, 100);
-                    if (random > (p as ConfirmStep)?.DisplayPercent)
+                    if (random >= (p as ConfirmStep)?.DisplayPercent)
                     {
                         return FollowConnection(p, (string)null, stepHierarchy);
                     }

@@ -42,6 +42,19 @@ namespace ProcedureEditor.Tests
             Assert.Equal(new[] { "Open", "Closed" }, procedure.ChildSteps.First().ConnectionList.Select(c => c.ConnectionType));
         }
 
+        [Fact]
+        public void ASelectionWithoutAnUpperLimitLoadsBackWithoutOne()
+        {
+            var step = new InputStep(new Procedure()) { InputType = InputType.Selection };
+            ((MultiChoiceParameter)step.Parameter).MaxSelection = null;
+            var loaded = new InputStep(new Procedure());
+
+            loaded.Deserialize(step.Serialize());
+
+            Assert.Null(((MultiChoiceParameter)loaded.Parameter).MaxSelection);
+            Assert.True(((MultiChoiceParameter)loaded.Parameter).MultiSelection);
+        }
+
         [Theory]
         [InlineData("Bool", new[] { "Yes", "No" })]
         [InlineData("Tri", new[] { "Yes", "Maybe", "No" })]

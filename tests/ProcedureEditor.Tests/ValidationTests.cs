@@ -37,6 +37,19 @@ namespace ProcedureEditor.Tests
         }
 
         [Fact]
+        public async Task AGroupReachedByABranchIsCheckedOnce()
+        {
+            var procedure = Sample.Load();
+            foreach (var connection in procedure.Step("Is the pressure above 2 bar?").ConnectionList)
+                connection.ConnectionType = connection.ConnectionType == "Yes" ? "No" : "Yes";
+            procedure.Step("Open the drain").Title = "";
+
+            var errors = await CalculateHelper.Calculate(procedure);
+
+            Assert.Single(errors, e => e.ErrorCode == ErrorCode.BlankStepTitle);
+        }
+
+        [Fact]
         public async Task StepsNeedingACapabilityAreReportedUntilTheProcedureHasIt()
         {
             var procedure = new Procedure();

@@ -178,7 +178,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
             if (ofd.ShowDialog() != true) return;
 
             var ext = Path.GetExtension(ofd.FileName);
-            if (ext != ".csv")
+            if (!string.Equals(ext, ".csv", StringComparison.OrdinalIgnoreCase))
             {
                 MessageBox.Show("CSV Files Only");
                 return;
@@ -425,6 +425,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
 
         private static void CurrentProcedure_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            // The replaced procedure no longer drives this view.
+            if (e.OldValue is Procedure oldProcedure)
+                oldProcedure.ConnectionsChanged -= ((ProcedureFlowView)d).CurrentProcedure_ConnectionsChanged;
             if (e.NewValue != null)
             {
                 var procedureFlowView = (ProcedureFlowView)d;

@@ -64,8 +64,11 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Controls
             window.Show();
             webBrowser.Source = new Uri(_options.StartUrl);
             // Resumes on the first Release, which comes either from the redirect or from the
-            // window closing.
-            await signal.WaitAsync();
+            // window closing. Cancelling the token closes the window, which reports a cancel.
+            using (cancellationToken.Register(() => window.Dispatcher.BeginInvoke(new Action(window.Close))))
+            {
+                await signal.WaitAsync();
+            }
             return result;
         }
         private bool BrowserIsNavigatingToRedirectUri(Uri uri)

@@ -135,8 +135,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
                 var refreshToken = GetRefreshToken();
                 var refreshTokenResult = await OidcClient.RefreshTokenAsync(refreshToken, null, cancellationToken: cancellationToken);
 
-                // On a refresh error the stored tokens are kept, so the next call tries the same
-                // refresh again.
+                // On a refresh error the stored tokens are cleared, so the next attempt goes
+                // through the login window instead of the same refresh.
                 if (!refreshTokenResult.IsError)
                 {
                     // we verify if the user has valid permissions. If not, we log out.
@@ -157,6 +157,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
                 else
                 {
                     ShowAlert(AlertIdLoginError, refreshTokenResult.Error);
+                    Logout(silentLogout: true);
                 }
             }
             else
@@ -222,8 +223,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
         }
 
         /// <summary>
-        /// Protect throws on a null token. The finally still saves whatever was assigned before
-        /// that, and the exception propagates. AccessToken is already updated by then.
+        /// A refresh may come back without a new refresh or ID token; the stored one is then kept,
+        /// since Protect throws on a null token.
         /// </summary>
         private void SaveToken(string accessToken, string refreshToken, string idToken)
         {
@@ -231,8 +232,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
 
             try
             {
-                Settings.Default.RefreshToken = Protect(refreshToken);
-                Settings.Default.IdToken = Protect(idToken);
+                if (refreshToken != null) Settings.Default.RefreshToken = Protect(refreshToken);
+                if (idToken != null) Settings.Default.IdToken = Protect(idToken);
             }
             finally
             {

@@ -150,12 +150,13 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
 
         public async Task CreateWorkflowAsync(UploadNewWorkflowModel uploadNewWorkflowModel, CancellationToken cancellationToken)
         {
+            FileInfo workflowFileInfo = null;
             try
             {
                 // The steps must run in this order. The zip size is sent when the job is created,
                 // the job id addresses every block and status poll, and publishing uses the same
                 // job id.
-                var workflowFileInfo = await ZipWorkflowAsync(cancellationToken);
+                workflowFileInfo = await ZipWorkflowAsync(cancellationToken);
 
                 // The job id is stored on the model so that it is serialized into the create
                 // request sent by PublishNewWorkflowAsync.
@@ -167,10 +168,10 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
                 {
                     await PublishNewWorkflowAsync(uploadNewWorkflowModel, cancellationToken);
                 }
-
-                // The temp zip is removed only when the steps finish without throwing, whether or
-                // not processing succeeded.
-                File.Delete(workflowFileInfo.FullName);
+                else
+                {
+                    return;
+                }
             }
             catch (OperationCanceledException)
             {
@@ -180,7 +181,18 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
             {
                 return;
             }
-            
+            catch (HttpRequestException ex)
+            {
+                PublishWorkflowState = PublishWorkflowState.EditingForNewWorkflow;
+                ShowAlert(AlertIdHttpRequestError, ex.Message);
+                return;
+            }
+            finally
+            {
+                // The temp zip is removed however the steps end.
+                if (workflowFileInfo != null) File.Delete(workflowFileInfo.FullName);
+            }
+
             PublishWorkflowState = PublishWorkflowState.Published;
             ShowAlert(AlertIdPublishedWorkflow, null);
         }
@@ -194,9 +206,10 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
                 return;
             }
 
+            FileInfo workflowFileInfo = null;
             try
             {
-                var workflowFileInfo = await ZipWorkflowAsync(cancellationToken);
+                workflowFileInfo = await ZipWorkflowAsync(cancellationToken);
 
                 // The upload's friendly file name is taken from the metadata model's Name.
                 updateWorkflowModel.FileJobId = await InitializeUploadAsync(workflowFileInfo, updateWorkflowMetadataModel.Name, cancellationToken);
@@ -217,8 +230,10 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
                     UpdateWorkflowMetadataModelWithSelectedWorkflow(updateWorkflowMetadataModel, workflow);
                     await UpdateWorkflowMetadataAsync(updateWorkflowMetadataModel, cancellationToken);
                 }
-                
-                File.Delete(workflowFileInfo.FullName);
+                else
+                {
+                    return;
+                }
             }
             catch (OperationCanceledException)
             {
@@ -230,8 +245,13 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
             }
             catch (HttpRequestException ex)
             {
+                PublishWorkflowState = PublishWorkflowState.EditingForExistingWorkflow;
                 ShowAlert(AlertIdHttpRequestError, ex.Message);
                 return;
+            }
+            finally
+            {
+                if (workflowFileInfo != null) File.Delete(workflowFileInfo.FullName);
             }
 
             PublishWorkflowState = PublishWorkflowState.Published;
@@ -385,7 +405,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
                 }
 
                 // A Failed job is reported here and returns false instead of throwing. The callers
-                // then skip publishing but still delete the temp file.
+                // then skip publishing and the success message, and still delete the temp file.
                 if (processingState == false)
                 {
                     PublishWorkflowState = PublishWorkflowState.EditingForNewWorkflow;

@@ -61,8 +61,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
             {
                 tempName = Path.GetFileNameWithoutExtension(fileName) + String.Format("({0})",increments++) + Path.GetExtension(fileName);
             }
-            InnerResources.Add(tempName);
             File.Copy(fullPath, Path.Combine(DirectoryName, tempName));
+            InnerResources.Add(tempName);
             return tempName;
         }
         private void This_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -338,6 +338,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
             this.CurrentProcedure = null;
             DocumentTitle = null;
             WorkflowLocation = null;
+            // Autosave stops until the next workflow has loaded.
+            _timeLastAutoSave = null;
             ClearDocuments();
             // The validation list is cleared so errors from the closed workflow are not shown.
             this.ValidationViewModel.ValidationErrors.Clear();
@@ -356,8 +358,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
         }
 
         /// <summary>
-        /// Returns false only when the user cancels. No discards the changes and lets the caller
-        /// continue. With no procedure, or nothing dirty, it returns true without asking.
+        /// Returns false when the user cancels, or when Yes does not save (the save failed or no
+        /// file was chosen). No discards the changes and lets the caller continue. With no
+        /// procedure, or nothing dirty, it returns true without asking.
         /// </summary>
         public static bool SaveWorkflow()
         {
@@ -371,6 +374,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
                 if (viewResult == MessageBoxResult.Yes)
                 {
                     This.SaveProcedure();
+                    if (DirtyManager.IsDirty) return false;
                 }
                 else if (viewResult == MessageBoxResult.Cancel)
                 {
@@ -383,8 +387,11 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
         private void DisplayXML_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // The XML copy goes to a temp path with an .xml extension so the browser opens it as
-            // XML.
-            string path = Path.GetTempFileName() + ".xml";
+            // XML. The empty file that only reserved the name is removed; the copy stays for the
+            // browser.
+            string tempFile = Path.GetTempFileName();
+            string path = tempFile + ".xml";
+            File.Delete(tempFile);
             using (var fileStream = new FileStream(path, FileMode.Create))
             {
                 this.CurrentProcedure.SaveProcedure(fileStream);
@@ -409,10 +416,17 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
                 progressWindow.Description = "Exporting workflow zip...";
                 progressWindow.Show();
                 // The zip is written on a worker thread so the progress window stays responsive.
-                await Task.Run(() =>
+                try
                 {
-                    Publish.SaveZip(CurrentProcedure, sDialog.FileName);
-                });
+                    await Task.Run(() =>
+                    {
+                        Publish.SaveZip(CurrentProcedure, sDialog.FileName);
+                    });
+                }
+                catch (Exception ex)
+                {
+                    System.Windows.MessageBox.Show(ex.Message, "Unable to export zip", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
                 progressWindow.Close();
             }            
         }
@@ -754,9 +768,10 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
                 return;
             }
             // Autosave fires at most once every 2 * 60 * 1000 = 120000 ms (two minutes), measured
-            // with Environment.TickCount, an int millisecond counter. It only checks when a pane
-            // is opened or closed, so a quiet workspace does not save on its own.
-            if (_timeLastAutoSave + 2 * 60 * 1000 < Environment.TickCount)
+            // with Environment.TickCount, an int millisecond counter; the difference stays right
+            // when the counter wraps. It only checks when a pane is opened or closed, so a quiet
+            // workspace does not save on its own.
+            if (Environment.TickCount - _timeLastAutoSave > 2 * 60 * 1000)
             {
                 SaveProcedure(WorkflowLocation);
                 
@@ -780,13 +795,13 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
                     // into the procedure.
                     Procedure.RequestSave();
                     this.CurrentProcedure.SaveProcedure(fileStream);
-                    // The dirty flag, the saved pulse and WorkflowLocation are all updated inside
-                    // the using block, before the copy to fileToSave.
-                    DirtyManager.Reset();
-                    this.HasSaved = true;
-                    this.WorkflowLocation = fileToSave;
                 }
                 File.Copy(tempFile, fileToSave, true);
+                // The dirty flag, the saved pulse and WorkflowLocation are updated only once the
+                // copy to fileToSave has succeeded.
+                DirtyManager.Reset();
+                this.HasSaved = true;
+                this.WorkflowLocation = fileToSave;
             }
             catch(Exception ex)
             {

@@ -19,6 +19,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.OverviewTabs
         /// </summary>
         public OverviewTabHeader()
         {
+            InitializeComponent();
             DataContext = this;
         }
 

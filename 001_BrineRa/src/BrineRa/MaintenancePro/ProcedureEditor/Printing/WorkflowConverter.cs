@@ -85,13 +85,14 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Printing
                     var table = (Table)GetSection((Section)GetSection(sec, "Figures"), "FigureTable");
 
                     var tg = new TableRowGroup();
+                    var figureNumber = 1;
 
                     foreach (var asset in (item as BaseStep).Assets)
                     {
                         var row = GetResource<TableRow>("FigureRow");
                         row.DataContext = new
                         {
-                            Number = 1,
+                            Number = figureNumber++,
                             Name = asset,
                             Link = asset
                         };

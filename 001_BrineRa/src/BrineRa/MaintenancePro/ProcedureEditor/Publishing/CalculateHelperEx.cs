@@ -120,9 +120,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 						}
 					}
 
-					// A plain branch target that is itself a Procedure is also walked into here,
-					// after CalculateStep has queued it as a procedure entry.
-					if ((currentStep.StepToCalculate as Procedure) != null)
+					// A plain branch target that is itself a Procedure is walked into only from the
+					// procedure entry that CalculateStep queued for it.
+					if (currentStep.IsProcedure && (currentStep.StepToCalculate as Procedure) != null)
 					{
 						foreach (CalculateError step in InternalCalculate(currentStep.StepToCalculate as Procedure))
 						{

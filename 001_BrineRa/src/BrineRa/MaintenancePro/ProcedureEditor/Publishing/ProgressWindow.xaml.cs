@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.ExceptionServices;
 using System.Windows;
 
 namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
@@ -37,7 +38,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
         /// <summary>
         /// Runs work on a BackgroundWorker thread behind a modal progress window and returns only
         /// once the window has closed. If work throws, RunWorkerCompleted still fires, so the
-        /// window closes either way.
+        /// window closes either way, and the error is then thrown again to the caller.
         /// </summary>
         public static void DoProgress(Action<IProgress<string>> work)
         {
@@ -45,6 +46,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
             {
                 WindowStartupLocation = WindowStartupLocation.CenterScreen
             };
+            Exception error = null;
 
             // The worker starts on Loaded, so the window is already showing before the worker can
             // call Close.
@@ -59,11 +61,16 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
                 });
 
                 backgroundWorker.DoWork += (s, workerArgs) => work(progress);
-                backgroundWorker.RunWorkerCompleted += (s, workerArgs) => pWindow.Close();
+                backgroundWorker.RunWorkerCompleted += (s, workerArgs) =>
+                {
+                    error = workerArgs.Error;
+                    pWindow.Close();
+                };
                 backgroundWorker.RunWorkerAsync();
             };
 
             pWindow.ShowDialog();
+            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
     }
 }

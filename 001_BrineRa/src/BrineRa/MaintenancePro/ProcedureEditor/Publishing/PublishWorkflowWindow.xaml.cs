@@ -132,7 +132,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 
         /// <summary>
         /// This is async void, so a failure must be caught here. Cancelling during loading lands in
-        /// the catch. A false result closes the window.
+        /// the catch. Any other failure is shown and, like a false result, closes the window.
         /// </summary>
         private async void PublishWorkflowWindow_Loaded(object sender, RoutedEventArgs e)
         {
@@ -158,6 +158,11 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
             {
                 //NB: Expect exception if cancellation token cancelled by user.
                 Console.WriteLine("Exception: user likely pressed cancel", ex);
+                if (!_cancellationTokenSource.IsCancellationRequested)
+                {
+                    MessageBox.Show($"Unable to get workflows:\n\n{ex.Message}", "Error Getting Workflows", MessageBoxButton.OK, MessageBoxImage.Error);
+                    Close();
+                }
             }
         }
 
@@ -336,9 +341,21 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 
         #endregion
 
+        /// <summary>
+        /// This is async void, so a failure the model does not report itself is reported here, and
+        /// the form returns to editing.
+        /// </summary>
         private async void ButtonCreateWorkflow_Click(object sender, RoutedEventArgs e)
         {
-            await CreateOrUpdateWorkflowAsync();
+            try
+            {
+                await CreateOrUpdateWorkflowAsync();
+            }
+            catch (Exception ex)
+            {
+                _model.PublishWorkflowState = _model.SelectedWorkflowId.HasValue ? PublishWorkflowState.EditingForExistingWorkflow : PublishWorkflowState.EditingForNewWorkflow;
+                MessageBox.Show($"An error occurred while publishing the workflow:\n\n{ex.Message}", "Error Publishing Workflow", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         /// <summary>

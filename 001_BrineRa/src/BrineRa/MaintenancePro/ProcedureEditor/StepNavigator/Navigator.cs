@@ -102,7 +102,7 @@ public class Navigator : Canvas
     /// </summary>
     private static void Orientation_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        (d as Navigator).UpdateLayout();
+        (d as Navigator).InvalidateMeasure();
     }
 
     /// <summary>

@@ -168,9 +168,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.StepNavigator
 
         public PathGeometry CreatePath(Control src, Control snk)
         {
-            // Both ends are placed on the same side of their items, with AlignLineRight passed as
-            // isLeft.
-            var linePoints = PathFinder.GetConnectionLine(CreateConnectorInfo(src, AlignLineRight), CreateConnectorInfo(snk, AlignLineRight), false);
+            // Both ends are placed on the same side of their items: the right side when
+            // AlignLineRight is set, otherwise the left.
+            var linePoints = PathFinder.GetConnectionLine(CreateConnectorInfo(src, !AlignLineRight), CreateConnectorInfo(snk, !AlignLineRight), false);
             return CreatePath(linePoints);
         }
 
