@@ -164,7 +164,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
 
                 await UploadWorkflowAsync(workflowFileInfo, uploadNewWorkflowModel.FileJobId, cancellationToken);
 
-                if (await ProcessWorkfowAsync(uploadNewWorkflowModel.FileJobId, cancellationToken))
+                if (await ProcessWorkflowAsync(uploadNewWorkflowModel.FileJobId, cancellationToken))
                 {
                     await PublishNewWorkflowAsync(uploadNewWorkflowModel, cancellationToken);
                 }
@@ -216,7 +216,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
                 
                 await UploadWorkflowAsync(workflowFileInfo, updateWorkflowModel.FileJobId, cancellationToken);
 
-                if (await ProcessWorkfowAsync(updateWorkflowModel.FileJobId, cancellationToken))
+                if (await ProcessWorkflowAsync(updateWorkflowModel.FileJobId, cancellationToken))
                 {
                     await PublishUpdatedWorkflowAsync(updateWorkflowModel, cancellationToken);
 
@@ -386,7 +386,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
             }
         }
 
-        private async Task<bool> ProcessWorkfowAsync(string jobId, CancellationToken cancellationToken)
+        private async Task<bool> ProcessWorkflowAsync(string jobId, CancellationToken cancellationToken)
         {
             try
             {

@@ -78,16 +78,16 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
                 }
                 else
                 {
-                    String tempDir = ValidateDirectory();
+                    String resourceDir = ValidateDirectory();
                     // ValidateDirectory swallows creation errors, so this existence check is where
                     // a failure is detected. In that case the list and DirectoryName are left as
                     // they were.
-                    if (!Directory.Exists(tempDir))
+                    if (!Directory.Exists(resourceDir))
                     {
                         MessageBox.Show("Unable to create resources directory", "Error");
                         return;
                     }
-                    SetupBrowser(tempDir);
+                    SetupBrowser(resourceDir);
                 }
             }
         }
@@ -115,16 +115,16 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
         /// </summary>
         private static string ValidateDirectory()
         {
-            String tempDir = Path.Combine(Path.GetDirectoryName(Workspace.This.WorkflowLocation), SUB_DIR);
-            if (!Directory.Exists(tempDir))
+            String resourceDir = Path.Combine(Path.GetDirectoryName(Workspace.This.WorkflowLocation), SUB_DIR);
+            if (!Directory.Exists(resourceDir))
             {
                 try
                 {
-                    Directory.CreateDirectory(tempDir);
+                    Directory.CreateDirectory(resourceDir);
                 }
                 catch { }
             }
-            return tempDir;
+            return resourceDir;
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
         List<string> _filesToAmend = new List<String>();
 
         /// <summary>
-        /// Step must be assigned before CreateTitle, which reads it. WorkflowLocation is captured
+        /// Step must be assigned before CreateTitle, which reads it. ResourceDirectory is captured
         /// once here and does not follow later folder changes.
         /// </summary>
         public StepViewModel(BaseStep step)
@@ -33,7 +33,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
 
             step.PropertyChanged += step_PropertyChanged;
             step.Assets.CollectionChanged += Assets_CollectionChanged;
-            WorkflowLocation = Workspace.This.ResourceViewModel.DirectoryName;
+            ResourceDirectory = Workspace.This.ResourceViewModel.DirectoryName;
             this.SelectedObject = step;
 
         }
@@ -45,7 +45,6 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
         {
             if (e.Action == NotifyCollectionChangedAction.Add)
             {
-                int pos = e.NewStartingIndex;
                 foreach (object item in e.NewItems)
                 {
                     string resourceName = item.ToString();
@@ -58,7 +57,6 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
                             _filesToAmend.Add(resourceName);
                         }
                     }
-                    pos++;
                 }
             }
         }
@@ -106,7 +104,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
         }
 
         public BaseStep Step { get; set; }
-        public string WorkflowLocation { get; private set; }
+        public string ResourceDirectory { get; private set; }
 
         private RelayCommand _closeCommand;
 
@@ -145,14 +143,14 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
         }
 
         /// <summary>
-        /// sender is the asset name. Only the step's reference is removed; the file stays in the
+        /// assetName is the asset name. Only the step's reference is removed; the file stays in the
         /// resource folder.
         /// </summary>
-        private void OnDeleteAsset(object sender)
+        private void OnDeleteAsset(object assetName)
         {
-            if (Step.Assets.Contains(sender.ToString()))
+            if (Step.Assets.Contains(assetName.ToString()))
             {
-                Step.Assets.Remove(sender.ToString());
+                Step.Assets.Remove(assetName.ToString());
             }
         }
 

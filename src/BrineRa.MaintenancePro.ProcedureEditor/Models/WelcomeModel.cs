@@ -42,7 +42,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
             try
             {
                 // GetItems is lazy, so it must be enumerated here while rKey is still open.
-                using (RegistryKey rKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\BrineRa\Recent"))
+                using (RegistryKey rKey = Registry.CurrentUser.OpenSubKey(Workspace.RECENT_REG_PATH))
                 {
                     this.RecentItems = new ObservableCollection<RecentItem>(
                         GetItems(rKey).OrderByDescending(i => i.DateModified).Take(10));
@@ -144,7 +144,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
         {
             // CreateSubKey opens the key or creates it, so clearing also works when no recent list
             // exists yet.
-            using(RegistryKey rkRoot = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\BrineRa\Recent"))
+            using(RegistryKey rkRoot = Registry.CurrentUser.CreateSubKey(Workspace.RECENT_REG_PATH))
             {
                 var subKeys = rkRoot?.GetSubKeyNames();
                 if (subKeys == null)
@@ -159,7 +159,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
 
         public void RemoveFromRecent(String keyName)
         {
-            using (RegistryKey rkRoot = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\BrineRa\Recent"))
+            using (RegistryKey rkRoot = Registry.CurrentUser.CreateSubKey(Workspace.RECENT_REG_PATH))
             {
                 // Passing false means a key that is already gone raises no exception.
                 rkRoot?.DeleteSubKeyTree(keyName, false);

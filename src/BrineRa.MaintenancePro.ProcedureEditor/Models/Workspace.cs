@@ -34,7 +34,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
 
         IHasSelectedObject _activeDocument;
         Procedure _currentProcedure;
-        string _docmentTitle;
+        string _documentTitle;
         int? _timeLastAutoSave;
         string _workflowLocation;
         bool _hasSaved;
@@ -84,18 +84,18 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
 
         public string DocumentTitle
         {
-            get { return _docmentTitle; }
+            get { return _documentTitle; }
             set
             {
-                if (_docmentTitle != value)
+                if (_documentTitle != value)
                 {
-                    _docmentTitle = value;
+                    _documentTitle = value;
                     RaisePropertyChanged(nameof(DocumentTitle));
                 }
             }
         }
 
-        public ProcedureViewModel model { get; private set; }
+        public ProcedureViewModel ProcedureModel { get; private set; }
 
         public string WorkflowLocation
         {
@@ -304,18 +304,18 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
 
         private void SetMultiChoice_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            var param = e.Parameter as InputStep;
-            if (param == null || !(param.Parameter is MultiChoiceParameter))
+            var inputStep = e.Parameter as InputStep;
+            if (inputStep == null || !(inputStep.Parameter is MultiChoiceParameter))
             {
                 return;
             }
-            var p = param.Parameter as MultiChoiceParameter;
+            var multiChoice = inputStep.Parameter as MultiChoiceParameter;
             var dialog = new ChangeMultiChoiceWindow();
             var sb = new StringBuilder();
             // Null Choices is shown as an empty text box.
-            if(p.Choices != null)
+            if(multiChoice.Choices != null)
             {
-                foreach (var c in p.Choices)
+                foreach (var c in multiChoice.Choices)
                 {
                     sb.AppendLine(c);
                 }
@@ -325,7 +325,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
             {
                 // Splitting on '\n' and trimming also strips the '\r' of Windows line breaks, and
                 // blank lines are dropped. For example, "A\r\n\r\nB\r\n" becomes ["A", "B"].
-                p.Choices = dialog.Choices.Split('\n').Where(c => !string.IsNullOrEmpty(c.Trim())).Select(c => c.Trim()).ToArray();
+                multiChoice.Choices = dialog.Choices.Split('\n').Where(c => !string.IsNullOrEmpty(c.Trim())).Select(c => c.Trim()).ToArray();
             }
         }
 
@@ -482,7 +482,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
             {
                 if (step.Parent == this.CurrentProcedure)
                 {
-                    this.ActiveDocument = model;
+                    this.ActiveDocument = ProcedureModel;
                 }
                 else
                 {
@@ -545,10 +545,10 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
         {
             if (CurrentProcedure != null)
             {
-                var test = await CalculateHelper.Calculate(this.CurrentProcedure);
+                var errors = await CalculateHelper.Calculate(this.CurrentProcedure);
                 // OrderBy on the bool puts errors (false) before warnings (true), and keeps the
                 // calculated order within each group.
-                ValidationViewModel.ValidationErrors.SetItems(test.OrderBy(c => c.IsWarning));
+                ValidationViewModel.ValidationErrors.SetItems(errors.OrderBy(c => c.IsWarning));
                 ValidationViewModel.IsVisible = true;
                 ValidationViewModel.IsSelected = true;
                 Procedure.RequestRefresh();
@@ -564,17 +564,17 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
                 return;
             }
 
-            var browser = new NewWorkflow();
+            var dialog = new NewWorkflow();
 
-            if (browser.ShowDialog() == false)
+            if (dialog.ShowDialog() == false)
             {
                 return;
             }
 
             // The new workflow is extracted from an embedded resource template into a folder named
             // after the chosen file name.
-            var procedurePath = Publish.ExtractZip(this.GetType().Assembly.GetManifestResourceStream(browser.SelectedItem.ResName), System.IO.Path.Combine(browser.SelectedPath, browser.Filename));
-            OpenProcedure(procedurePath, browser.Author, browser.Description);
+            var procedurePath = Publish.ExtractZip(this.GetType().Assembly.GetManifestResourceStream(dialog.SelectedItem.ResName), System.IO.Path.Combine(dialog.SelectedPath, dialog.Filename));
+            OpenProcedure(procedurePath, dialog.Author, dialog.Description);
             // OpenProcedure leaves CurrentProcedure null if loading failed, and then the
             // new-workflow setup is skipped.
             if (this.CurrentProcedure == null)
@@ -610,8 +610,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
             OpenDialog.Filter = DIALOG_FILTER;
             if (OpenDialog.ShowDialog() == true)
             {
-                var opFilename = OpenDialog.FileName;
-                OpenProcedure(opFilename);
+                OpenProcedure(OpenDialog.FileName);
             }
         }
 
@@ -649,11 +648,11 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
                     {
                         this.CurrentProcedure.Description = description;
                     }
-                    _documents.Add(model = new ProcedureViewModel(this.CurrentProcedure));
+                    _documents.Add(ProcedureModel = new ProcedureViewModel(this.CurrentProcedure));
                     DocumentTitle = System.IO.Path.GetFileName(file);
                     AddRecent(file);
                     WorkflowLocation = file;
-                    ActiveDocument = model;
+                    ActiveDocument = ProcedureModel;
                 }
             }
             catch (Exception ex)
@@ -813,9 +812,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
             }
         }
 
-        public void CloseDocumentPane(PaneViewModel proc)
+        public void CloseDocumentPane(PaneViewModel pane)
         {
-            _documents.Remove(proc);
+            _documents.Remove(pane);
             Autosave();
         }
 
