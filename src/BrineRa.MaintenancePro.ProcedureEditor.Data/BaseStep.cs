@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
-
-using NetBase = System.Collections.Specialized.NotifyCollectionChangedEventArgs;
-using Net = System.Collections.Specialized.NotifyCollectionChangedEventHandler;
 
 namespace BrineRa.MaintenancePro.ProcedureEditor.Data
 {
@@ -51,12 +49,12 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
             Assets.CollectionChanged += Collection_CollectionChanged;
         }
 
-        private void _connectionList_CollectionChanged(object sender, NetBase e)
+        private void _connectionList_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             ConnectionListChanged?.Invoke(this, e);
         }
 
-        private void Collection_CollectionChanged(object sender, NetBase e)
+        private void Collection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             DirtyManager.IsDirty = true;
         }
@@ -77,7 +75,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
         }
 
         /// <inheritdoc />
-        public event Net ConnectionListChanged;
+        public event NotifyCollectionChangedEventHandler ConnectionListChanged;
 
         /// <inheritdoc />
         [Browsable(false)]
@@ -232,7 +230,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
             // Null values are written as empty elements. A null Title, Note, Tag or StepNumber
             // reads back as "", and a null MaxConnections leaves the value unchanged on load.
             // StepTime uses TimeSpan's "c" format, e.g. 1 h 30 min is "01:30:00".
-            var baseElement = new XElement("Step",
+            return new XElement("Step",
                 new XAttribute("Type", GetType().Name),
                 new XElement("Base",
                     new XAttribute("ID", ID),
@@ -254,8 +252,6 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
                     )
                 )
             );
-
-            return baseElement;
         }
 
         /// <inheritdoc />
@@ -295,21 +291,21 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
 
             // Assets are appended to whatever the collection already holds. Every Assets element
             // is read, and each add marks the document dirty.
-            foreach (var @as in assets.Where(item => item.HasElements).SelectMany(item => item.Elements("Asset")))
-                Assets.Add(@as.Value);
+            foreach (var asset in assets.Where(item => item.HasElements).SelectMany(item => item.Elements("Asset")))
+                Assets.Add(asset.Value);
         }
 
         /// <summary>
         ///     Deserializes the element.
         /// </summary>
         /// <param name="elem">The elem.</param>
-        /// <param name="destElem">The dest elem.</param>
-        internal static void DeserializeElement(XElement elem, ref string destElem)
+        /// <param name="destination">The destination.</param>
+        internal static void DeserializeElement(XElement elem, ref string destination)
         {
             // An absent element leaves the destination unchanged; an empty one sets it to "".
             if (elem != null)
             {
-                destElem = elem.Value;
+                destination = elem.Value;
             }
         }
 

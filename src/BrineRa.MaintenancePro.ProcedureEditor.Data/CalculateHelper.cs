@@ -125,10 +125,10 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
                         }
                     }
 
-                    if (!currentStep.IsProcedure || !(currentStep.StepToCalculate is Procedure calculate)) continue;
+                    if (!currentStep.IsProcedure || !(currentStep.StepToCalculate is Procedure nestedProcedure)) continue;
 
 
-                    foreach (var item in InternalCalculate(calculate))
+                    foreach (var item in InternalCalculate(nestedProcedure))
                     {
                         yield return item;
                     }
@@ -216,12 +216,11 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
                     ErrorCode.MultipleStartSteps);
             }
 
-            var endSteps = procedure.OfType<TerminateGroupStep>().Select(s => s);
+            var endSteps = procedure.OfType<TerminateGroupStep>();
             if (!endSteps.Any())
             {
-                var e = new CalculateError(procedure.ID, CalculateError.CalculateErrorType.Procedure, false,
+                yield return new CalculateError(procedure.ID, CalculateError.CalculateErrorType.Procedure, false,
                     ErrorCode.NoTerminators) {Step = procedure as IProcedureStep};
-                yield return e;
             }
 
             foreach (var item in ValidateStep_Report(procedure))
@@ -345,24 +344,24 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
                 {
                     // Lowercased so the extension test below ignores case; the Assets lookup
                     // ignores case anyway.
-                    var res = param.AssetName?.ToLowerInvariant();
-                    if (string.IsNullOrEmpty(res))
+                    var assetName = param.AssetName?.ToLowerInvariant();
+                    if (string.IsNullOrEmpty(assetName))
                     {
                         yield return new CalculateError(inputStep, CalculateError.CalculateErrorType.Step,
                             ErrorCode.AnnotationNoResource);
                     }
-                    else if (!inputStep.Assets.Contains(res, StringComparer.InvariantCultureIgnoreCase))
+                    else if (!inputStep.Assets.Contains(assetName, StringComparer.InvariantCultureIgnoreCase))
                     {
                         yield return new CalculateError(inputStep, CalculateError.CalculateErrorType.Step,
                             ErrorCode.AnnotationInvalidResource);
                     }
                     else
                     {
-                        var bEndsWith = res.EndsWith("png")
-                                        || res.EndsWith("jpg")
-                                        || res.EndsWith("jpeg")
-                                        || res.EndsWith("gif");
-                        if (!bEndsWith)
+                        var isImage = assetName.EndsWith("png")
+                                      || assetName.EndsWith("jpg")
+                                      || assetName.EndsWith("jpeg")
+                                      || assetName.EndsWith("gif");
+                        if (!isImage)
                             yield return new CalculateError(inputStep, CalculateError.CalculateErrorType.Step,
                                 ErrorCode.AnnotationNotImage);
                     }

@@ -43,14 +43,12 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
         /// <param name="connectionId">The connection identifier.</param>
         public static void RemoveConnection(this IConnectionList connList, Guid connectionId)
         {
-            var q = from c in connList.ConnectionList where c.ConnectionId == connectionId select c;
-
-            var c1 = q.FirstOrDefault();
+            var connection = (from c in connList.ConnectionList where c.ConnectionId == connectionId select c).FirstOrDefault();
 
             // An unknown ID is ignored without error. Only the first match is removed, so
             // duplicates with the same ID remain.
-            if (c1 != null)
-                connList.ConnectionList.Remove(c1);
+            if (connection != null)
+                connList.ConnectionList.Remove(connection);
         }
 
         /// <summary>

@@ -129,9 +129,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
             // types are not merged.
             get {
                 // Get the terminate group steps
-                return from a in StepList.Select(i => new { key = i, value = GetStep(i) })
-                           where a.value is ITerminateGroupStep
-                           let terminateGroupStep = a.value as ITerminateGroupStep
+                return from i in StepList
+                           let terminateGroupStep = GetStep(i) as ITerminateGroupStep
                            where terminateGroupStep != null
                            select terminateGroupStep.ConnectionType;
             }
@@ -160,7 +159,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
         /// after it.
         /// </summary>
         public static GroupStep GroupStepFromCSV(Procedure parent, Stream streamToLoad) {
-            GroupStep tempGroup = new GroupStep(parent);
+            GroupStep group = new GroupStep(parent);
 
             StreamReader sr = new StreamReader(streamToLoad);
             CsvReader reader = new CsvReader(sr, false) { MissingFieldAction = MissingFieldAction.ReplaceByEmpty };
@@ -168,33 +167,33 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
             // Records with no fields are skipped. Short records get their missing fields as empty
             // strings rather than an error.
             foreach (var item in from i in reader where i.Length > 0 select i) {
-                BaseStep newGroupStep = CreateStepFromCSV(item, tempGroup);
+                BaseStep newStep = CreateStepFromCSV(item, group);
 
                 // Process the step
 
-                newGroupStep.Title = item[0];
+                newStep.Title = item[0];
 
                 if (item.Length > 1) {
-                    newGroupStep.Description = item[1];
+                    newStep.Description = item[1];
                 }
                 if (item.Length > 2) {
-                    newGroupStep.Note = item[2];
+                    newStep.Note = item[2];
                 }
 
-                tempGroup.AddStep(newGroupStep);
+                group.AddStep(newStep);
             }
 
             // Add the terminate group to end
-            TerminateGroupStep terminateGroup = new TerminateGroupStep(tempGroup);
+            TerminateGroupStep terminateGroup = new TerminateGroupStep(group);
             // This is added after every row, so it is always last and receives the final
             // connection.
-            tempGroup.AddStep(terminateGroup);
+            group.AddStep(terminateGroup);
 
             // Connect them all up
-            for (int i = 0; i < tempGroup.StepCount - 1; i++) {
+            for (int i = 0; i < group.StepCount - 1; i++) {
                 // This chains step i to step i+1 with an empty connection type. The start step
                 // plus three rows plus the terminate step give 5 steps and 4 connections.
-                tempGroup.AddConnection(tempGroup[i], tempGroup[i + 1], "");
+                group.AddConnection(group[i], group[i + 1], "");
             }
 
 
@@ -206,7 +205,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
 
             // The first step sits at (0, 0). Every later step sits at x 40, 100 lower than the one
             // before, so the third step lands at (40, 200).
-            foreach (var item in tempGroup) {
+            foreach (var item in group) {
                 item.DesignerData.Position = new Point(cX, cY);
 
                 // Adjust for next step
@@ -218,20 +217,19 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
                 }
             }
 
-            return tempGroup;
+            return group;
         }
 
-        private static BaseStep CreateStepFromCSV(IReadOnlyList<string> item, IStepCollection newGroupStep) {
+        private static BaseStep CreateStepFromCSV(IReadOnlyList<string> item, IStepCollection group) {
             // Fewer than four columns always gives a confirm step. Otherwise column 3 must match
             // an InputType name, case-sensitively, or a number. Anything else also falls back to a
             // confirm step.
-            if (item.Count <= 3) return new ConfirmStep(newGroupStep);
+            if (item.Count <= 3) return new ConfirmStep(group);
 
-            string strInputType = item[3];
-            if (Enum.TryParse(strInputType, out InputType inputType)) {
-                return new InputStep(newGroupStep) { InputType = inputType };
+            if (Enum.TryParse(item[3], out InputType inputType)) {
+                return new InputStep(group) { InputType = inputType };
             }
-            return new ConfirmStep(newGroupStep);
+            return new ConfirmStep(group);
         }
 
         /// <summary>
@@ -242,12 +240,12 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
             // Serialize the steps
             XElement child = new XElement("Steps", StepList.Select(item => GetStep(item).Serialize()));
 
-            XElement element = new XElement("Step", new object[] {
+            return new XElement("Step",
                     new XAttribute("Type", GetType().Name),
 
                     new XAttribute("IsReport", IsReport),
                     new XAttribute("LoopMode", LoopMode), 
-                    new XElement("Base",new object[] {
+                    new XElement("Base",
                         new XAttribute("ID", ID), 
                         new XElement("StepNumber", StepNumber), 
                         new XElement("Title", Title),
@@ -260,11 +258,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
                                     new XAttribute("Sink", item.SinkConnection),
                                     new XAttribute("Source", item.SourceConnection),
                                     new XAttribute("Type", item.ConnectionType)))
-                    }),
+                    ),
                     child
-            });
-
-            return element;
+            );
         }
 
         /// <summary>
@@ -285,20 +281,20 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
                     PrimaryConnectionType = baseElement.Element("PrimaryConnectionType")?.Value ?? "";
                 }
 
-                XElement xElement = baseElement.Element("StepNumber");
-                if (xElement != null) StepNumber = xElement.Value;
+                XElement stepNumberElement = baseElement.Element("StepNumber");
+                if (stepNumberElement != null) StepNumber = stepNumberElement.Value;
             }
             if (element.Attribute("IsReport") != null) {
-                bool val;
-                // A value that fails to parse leaves val false, so a malformed attribute turns the
-                // setting off.
-                bool.TryParse(element.Attribute("IsReport").Value, out val);
-                IsReport = val;
+                bool isReport;
+                // A value that fails to parse leaves isReport false, so a malformed attribute turns
+                // the setting off.
+                bool.TryParse(element.Attribute("IsReport").Value, out isReport);
+                IsReport = isReport;
             }
             if (element.Attribute("LoopMode") != null) {
-                bool val;
-                bool.TryParse(element.Attribute("LoopMode").Value, out val);
-                LoopMode = val;
+                bool loopMode;
+                bool.TryParse(element.Attribute("LoopMode").Value, out loopMode);
+                LoopMode = loopMode;
             }
 
             LoadProcedureOrGroup(element, this);
@@ -375,9 +371,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data {
             switch (e.Action) {
                 case NotifyCollectionChangedAction.Remove:
                     // Removing the terminate group step should cleanup the connections that are left
-                    var x = from c in e.OldItems.OfType<ITerminateGroupStep>() select c;
-
-                    foreach (var item in x) {
+                    foreach (var item in e.OldItems.OfType<ITerminateGroupStep>()) {
                         // This snapshots into an array so that removing connections can't disturb
                         // the enumeration.
                         var connections = _connectionList.Where(c => c.ConnectionType == item.ConnectionType).ToArray();

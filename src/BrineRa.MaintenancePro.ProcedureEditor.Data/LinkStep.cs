@@ -51,16 +51,16 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
 		public override void Deserialize(XElement element)
 		{
 			base.Deserialize(element);
-			XElement val = element.Element("LinkID");
-			if (val != null)
+			XElement linkId = element.Element("LinkID");
+			if (linkId != null)
 			{
 				// An unparsable id gives Guid.Empty. A missing element keeps the current id.
-				Guid.TryParse(val.Value, out _workflowId);
+				Guid.TryParse(linkId.Value, out _workflowId);
 			}
-			XElement val2 = element.Element("LinkName");
-			if (val2 != null)
+			XElement linkName = element.Element("LinkName");
+			if (linkName != null)
 			{
-				WorkflowName = val2.Value;
+				WorkflowName = linkName.Value;
 			}
 		}
 	}

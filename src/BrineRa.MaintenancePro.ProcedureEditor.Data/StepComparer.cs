@@ -21,18 +21,18 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
 			else if (string.IsNullOrEmpty(x.StepNumber)) { return 1; }
 			else if (string.IsNullOrEmpty(y.StepNumber)) { return -1; }
 
-			var xS = x.StepNumberParts;
-			var yS = y.StepNumberParts;
+			var xParts = x.StepNumberParts;
+			var yParts = y.StepNumberParts;
 
-			for (var i = 0; i < Math.Min(xS.Length, yS.Length); i++)
+			for (var i = 0; i < Math.Min(xParts.Length, yParts.Length); i++)
 			{
-				if (xS[i] < yS[i]) { return -1; }
-				if (xS[i] > yS[i]) { return 1; }
+				if (xParts[i] < yParts[i]) { return -1; }
+				if (xParts[i] > yParts[i]) { return 1; }
 			}
 
 			// When all shared parts match, the shorter number sorts first: parts [1,2] come before
 			// [1,2,1]. Numbers with equal parts, such as "1.2" and "1.02", compare equal.
-			return xS.Length.CompareTo(yS.Length);
+			return xParts.Length.CompareTo(yParts.Length);
 		}
 
 		public int Compare(object x, object y)

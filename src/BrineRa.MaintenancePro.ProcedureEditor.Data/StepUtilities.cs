@@ -31,7 +31,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
         /// </summary>
         public static System.Collections.Generic.IEnumerable<IProcedureStep> DuplicateStep(this System.Collections.Generic.IEnumerable<IProcedureStep> steps, IStepCollection newParent = null)
         {
-            var clonedIds = new System.Collections.Generic.List<IProcedureStep>();
+            var clonedSteps = new System.Collections.Generic.List<IProcedureStep>();
             var stepIDs = new System.Collections.Generic.Dictionary<Guid, Guid>();
 
             // iterate through the steps and deep copy the serialized data
@@ -50,34 +50,33 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
 
                 // The same step passed twice makes Dictionary.Add throw ArgumentException.
                 stepIDs.Add(toClone.ID, newStep.ID);
-                clonedIds.Add(newStep);
+                clonedSteps.Add(newStep);
             }
 
             foreach (var step in stepList)
             {
                 // use this to sort out the connections
-                var s = step;
-                var connections = GetConnectionEnumerator(stepList).Where(c => c.SinkConnection == s.ID);
+                var connections = GetConnectionEnumerator(stepList).Where(c => c.SinkConnection == step.ID);
                 foreach (var oldConn in connections)
                 {
                     // The rebuilt connection is stored on the clone of its source step.
-                    var targetStep = clonedIds.Where(c => c.ID == stepIDs[oldConn.SourceConnection]).FirstOrDefault();
-                    if(targetStep == null) continue;
-                    var conn = Guid.NewGuid();
+                    var clonedSource = clonedSteps.Where(c => c.ID == stepIDs[oldConn.SourceConnection]).FirstOrDefault();
+                    if(clonedSource == null) continue;
+                    var newConnectionId = Guid.NewGuid();
                     // Designer data keyed by the old connection ID is moved to the new one.
-                    targetStep.DesignerData.ReassignConnectionID(oldConn.ConnectionId, conn);
+                    clonedSource.DesignerData.ReassignConnectionID(oldConn.ConnectionId, newConnectionId);
 
-                    var connection = new StepConnection(conn)
+                    var connection = new StepConnection(newConnectionId)
                     {
                         SinkConnection = stepIDs[oldConn.SinkConnection],
                         SourceConnection = stepIDs[oldConn.SourceConnection],
                         ConnectionType = oldConn.ConnectionType
                     };
-                    targetStep.AddConnection(connection);
+                    clonedSource.AddConnection(connection);
                 }
             }
 
-            return clonedIds;
+            return clonedSteps;
         }
 
         /// <summary>
@@ -129,8 +128,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
 
                     // Guid formats are case-insensitive, so "n" produces the same 32 hex digits as
                     // the "N" used when pushing.
-                    var currStep = group.ID.ToString("n");
-                    if (stepHierarchy != null && stepHierarchy.Count > 0 && stepHierarchy.Peek().Key == currStep)
+                    var groupKey = group.ID.ToString("n");
+                    if (stepHierarchy != null && stepHierarchy.Count > 0 && stepHierarchy.Peek().Key == groupKey)
                     {
                         stepHierarchy.Pop();
                     }
@@ -154,13 +153,13 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
 
                 // special case the confirm step
                 if (p is ConfirmStep confirmStep
-                    && (p as ConfirmStep)?.DisplayPercent < 100)
+                    && confirmStep.DisplayPercent < 100)
                 {
                     // Next(0, 100) yields 0..99. With DisplayPercent 30, values 0..29 show the
                     // step (30 of 100) and 30..99 skip it along its first connection. Skips can
                     // chain.
                     var random = VirtualSupervisorRandom.Next(0, 100);
-                    if (random >= (p as ConfirmStep)?.DisplayPercent)
+                    if (random >= confirmStep.DisplayPercent)
                     {
                         return FollowConnection(p, (string)null, stepHierarchy);
                     }
