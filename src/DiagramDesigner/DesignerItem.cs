@@ -31,11 +31,11 @@ namespace DiagramDesigner
         {
             get
             {
-                return (bool) base.GetValue(IsDragConnectionOverProperty);
+                return (bool) GetValue(IsDragConnectionOverProperty);
             }
             set
             {
-                base.SetValue(IsDragConnectionOverProperty, value);
+                SetValue(IsDragConnectionOverProperty, value);
             }
         }
         
@@ -43,11 +43,11 @@ namespace DiagramDesigner
         {
             get
             {
-                return (bool) base.GetValue(IsHighlightedProperty);
+                return (bool) GetValue(IsHighlightedProperty);
             }
             set
             {
-                base.SetValue(IsHighlightedProperty, value);
+                SetValue(IsHighlightedProperty, value);
             }
         }
         
@@ -70,11 +70,11 @@ namespace DiagramDesigner
         {
             get
             {
-                return (Guid)base.GetValue(ParentIDProperty);
+                return (Guid)GetValue(ParentIDProperty);
             }
             set
             {
-                base.SetValue(ParentIDProperty, value);
+                SetValue(ParentIDProperty, value);
             }
         }
         
@@ -82,11 +82,11 @@ namespace DiagramDesigner
         {
             get
             {
-                return (bool)base.GetValue(IsGroupProperty);
+                return (bool)GetValue(IsGroupProperty);
             }
             set
             {
-                base.SetValue(IsGroupProperty, value);
+                SetValue(IsGroupProperty, value);
             }
         }
         
@@ -94,11 +94,11 @@ namespace DiagramDesigner
         {
             get
             {
-                return (bool)base.GetValue(IsSelectedProperty);
+                return (bool)GetValue(IsSelectedProperty);
             }
             set
             {
-                base.SetValue(IsSelectedProperty, value);
+                SetValue(IsSelectedProperty, value);
             }
         }
 
@@ -158,7 +158,7 @@ namespace DiagramDesigner
             this.AllowDrop = true;
             // The ID is fixed for the item's lifetime and is what drop arguments carry.
             this.id = id;
-            base.Loaded += DesignerItem_Loaded;
+            Loaded += DesignerItem_Loaded;
         }
         
         /// <summary>

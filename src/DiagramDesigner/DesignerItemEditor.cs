@@ -60,7 +60,7 @@ namespace DiagramDesigner
                 this.btnDisplay = Template.FindName("btnDisplay", this) as Button;
                 if (this.btnDisplay != null)
                 {
-                    this.btnDisplay.Click += obj_Click;
+                    this.btnDisplay.Click += btnDisplay_Click;
                 }
 
                 btnClose = Template.FindName("btnClose", this) as Button;
@@ -72,13 +72,13 @@ namespace DiagramDesigner
                     };
                 }
 
-                // Close, obj_Click and the selection listener use mainContent without a null
+                // Close, btnDisplay_Click and the selection listener use mainContent without a null
                 // check, so the template must supply it.
                 mainContent = Template.FindName("mainContent", this) as Border;
 
                 if (Anchor != null)
                 {
-                    Anchor.LayoutUpdated += Parent_LayoutUpdated;
+                    Anchor.LayoutUpdated += Anchor_LayoutUpdated;
 
                     SetListener(Anchor, DesignerItem.IsSelectedProperty, typeof (DesignerItem), (c, d) =>
                     {
@@ -100,7 +100,7 @@ namespace DiagramDesigner
         /// Expects Anchor.Parent to be a DesignerCanvas. The anchor is selected first, so the open
         /// panel is hidden when the anchor is later deselected.
         /// </summary>
-        void obj_Click(object sender, RoutedEventArgs e)
+        void btnDisplay_Click(object sender, RoutedEventArgs e)
         {
             ((Anchor.Parent as DesignerCanvas).SelectionService).SelectItem(Anchor);
             mainContent.Visibility = Visibility.Visible;
@@ -129,7 +129,7 @@ namespace DiagramDesigner
         /// <summary>
         /// Keep the editor positioned to the right of its anchor
         /// </summary>
-        private void Parent_LayoutUpdated(object sender, EventArgs e)
+        private void Anchor_LayoutUpdated(object sender, EventArgs e)
         {
             // For example, an anchor at Left 100 with width 80 puts the editor at Left 180, on the
             // same Top.

@@ -18,10 +18,10 @@ namespace DiagramDesigner
         /// Leaves the source straight out of its side and enters the sink straight into its side,
         /// with one bend between a horizontal and a vertical side, else two; a route that would run
         /// back through the items goes round them instead. The points run from source.Position to
-        /// sink.Position; with showLastLine the two end legs are left out, so the route runs between
+        /// sink.Position; with omitEndLegs the two end legs are left out, so the route runs between
         /// the points one Margin out from each connector.
         /// </summary>
-        public static List<Point> GetConnectionLine(ConnectorInfo source, ConnectorInfo sink, bool showLastLine)
+        public static List<Point> GetConnectionLine(ConnectorInfo source, ConnectorInfo sink, bool omitEndLegs)
         {
             Point start = Outside(source), end = Outside(sink);
             bool startHorizontal = IsHorizontal(source.Orientation), endHorizontal = IsHorizontal(sink.Orientation);
@@ -75,7 +75,7 @@ namespace DiagramDesigner
             }
 
             points.Add(end);
-            if (!showLastLine)
+            if (!omitEndLegs)
             {
                 points.Insert(0, source.Position);
                 points.Add(sink.Position);

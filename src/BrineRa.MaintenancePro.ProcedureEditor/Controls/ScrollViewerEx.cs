@@ -55,18 +55,18 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Controls
         /// The viewer clamps the requested offset. For example, setting 900 when only 600 can
         /// scroll leaves 600, and the following ScrollChanged writes 600 back into the property.
         /// </summary>
-        private static void VerticalChangedCallback(DependencyObject dO, DependencyPropertyChangedEventArgs e)
+        private static void VerticalChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ScrollViewerEx SVE = dO as ScrollViewerEx;
-            if (SVE != null && SVE._bSuspendEvents == false)
-                SVE.ScrollToVerticalOffset((double)e.NewValue);
+            ScrollViewerEx viewer = d as ScrollViewerEx;
+            if (viewer != null && viewer._bSuspendEvents == false)
+                viewer.ScrollToVerticalOffset((double)e.NewValue);
         }
 
-        private static void HorizontalChangedCallback(DependencyObject dO, DependencyPropertyChangedEventArgs e)
+        private static void HorizontalChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ScrollViewerEx SVE = dO as ScrollViewerEx;
-            if (SVE != null && SVE._bSuspendEvents == false)
-                SVE.ScrollToHorizontalOffset((double)e.NewValue);
+            ScrollViewerEx viewer = d as ScrollViewerEx;
+            if (viewer != null && viewer._bSuspendEvents == false)
+                viewer.ScrollToHorizontalOffset((double)e.NewValue);
         }
 
         public ScrollViewerEx()

@@ -40,7 +40,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Controls
             {
                 ResultType = BrowserResultType.UserCancel
             };
-            webBrowser.Navigating += (NavigatingCancelEventHandler)delegate (object s, NavigatingCancelEventArgs e)
+            webBrowser.Navigating += delegate (object s, NavigatingCancelEventArgs e)
             {
                 if (BrowserIsNavigatingToRedirectUri(e.Uri))
                 {
@@ -56,7 +56,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Controls
                     window.Close();
                 }
             };
-            window.Closing += (System.ComponentModel.CancelEventHandler)delegate (object s, System.ComponentModel.CancelEventArgs e)
+            window.Closing += delegate (object s, System.ComponentModel.CancelEventArgs e)
             {
                 signal.Release();
             };

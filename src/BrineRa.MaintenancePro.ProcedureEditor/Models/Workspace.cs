@@ -697,7 +697,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
             WorkflowConverter.ResourceDictionary = new ResourceDictionary { Source = new Uri("pack://application:,,,/Printing/PrintTemplates.xaml") };
             // The document is built before the dialog opens: the text bindings of its templates
             // attach while the dialog is shown.
-            var document = WorkflowConverter.ConvertToXps(this.CurrentProcedure);
+            var document = WorkflowConverter.ConvertToFlowDocument(this.CurrentProcedure);
             var dialog = new System.Windows.Controls.PrintDialog();
             if (dialog.ShowDialog() == true)
             {

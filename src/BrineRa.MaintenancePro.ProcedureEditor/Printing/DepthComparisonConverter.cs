@@ -16,18 +16,17 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Printing
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            var cs = value as ConfirmStep;
+            var confirmStep = value as ConfirmStep;
 
-            if (cs == null)
+            if (confirmStep == null)
                 return null;
 
             try
             {
-                String[] tmpArrayFirst = (cs as BaseStep).StepNumber.Split('.');
-                String[] tmpArraySecond = (cs as BaseStep).NextStep.StepNumber.Split('.');
+                String[] stepParts = confirmStep.StepNumber.Split('.');
+                String[] nextStepParts = confirmStep.NextStep.StepNumber.Split('.');
 
-                bool compareDepth = Procedure.CalculateDepth(cs) != Procedure.CalculateDepth((cs as BaseStep).NextStep) || !(tmpArrayFirst.Length == tmpArraySecond.Length);
-                return compareDepth;
+                return Procedure.CalculateDepth(confirmStep) != Procedure.CalculateDepth(confirmStep.NextStep) || !(stepParts.Length == nextStepParts.Length);
             }
             catch
             {

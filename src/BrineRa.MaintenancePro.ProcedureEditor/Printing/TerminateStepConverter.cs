@@ -40,7 +40,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Printing
             // Follows the parent group's outgoing connection whose type matches this terminate
             // step, skipping the group's primary type. The target step is looked up one level
             // above the group.
-            var nextStep = parent.ConnectionList.Where(c => (c.ConnectionType == ((value as TerminateGroupStep).ConnectionType)) && (c.ConnectionType != parent.PrimaryConnectionType))
+            var nextStep = parent.ConnectionList.Where(c => (c.ConnectionType == step.ConnectionType) && (c.ConnectionType != parent.PrimaryConnectionType))
                 .Select(c => parent.Parent.GetStep(c.SinkConnection)).FirstOrDefault();
 
             if (parameter is string && ((string)parameter) == "NullCheck")

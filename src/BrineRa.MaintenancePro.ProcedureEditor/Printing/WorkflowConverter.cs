@@ -23,7 +23,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Printing
         /// Returns null for a null procedure. Otherwise every step becomes one section in a new
         /// document.
         /// </summary>
-        public static FlowDocument ConvertToXps(Procedure procedure)
+        public static FlowDocument ConvertToFlowDocument(Procedure procedure)
         {
             if (procedure == null)
             {
@@ -41,17 +41,17 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Printing
         {
             // Steps print in StepComparer order. A group's children follow directly after the
             // group's own section through the recursion below.
-            foreach (var item in procedure.ChildSteps.Select(i => i).OrderBy(i => i, new StepComparer()))
+            foreach (var item in procedure.ChildSteps.OrderBy(i => i, new StepComparer()))
             {
                 var sec = GetResource<Section>("Print_Step");
 
-                var stepNumber = new StepNumberConverter();
+                var stepNumberConverter = new StepNumberConverter();
 
                 // Bindings in the step template read from this anonymous object. Title takes the
                 // form "3) Title", for example.
                 sec.DataContext = new
                 {
-                    Title = string.Format("{0}) {1}", stepNumber.Convert(item, null, null, null), item.Title),
+                    Title = string.Format("{0}) {1}", stepNumberConverter.Convert(item, null, null, null), item.Title),
                     Next = CalculateNextStep(item),
                     Description = item.Description,
                     Note = item.Note
@@ -138,7 +138,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Printing
             // only when that gave no text.
             if (item is IStepCollection && (item as IStepCollection).StepCount > 0)
             {
-                var firstChild = (item as Procedure).OfType<StartStep>().Select(i => i).FirstOrDefault();
+                var firstChild = (item as Procedure).OfType<StartStep>().FirstOrDefault();
 
                 if (firstChild != null)
                 {

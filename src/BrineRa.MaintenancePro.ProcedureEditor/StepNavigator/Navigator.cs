@@ -131,13 +131,13 @@ public class Navigator : Canvas
 
         // Predecessors are the sibling steps in the same parent with at least one connection whose
         // sink is the current step; each is added once however many such connections it has.
-        List<Control> ps = CurrentStep.Parent.Select(step => new
+        List<DesignerItem> predecessors = CurrentStep.Parent.Select(step => new
             {
                 step,
                 hasConn = step.ConnectionList.Where(conn => conn.SinkConnection == CurrentStep.ID).FirstOrDefault() != null
             })
             .Where(c => c.hasConn)
-            .Select(c => c.step).Select(p => AddDesignerItem(p) as Control).ToList();
+            .Select(c => c.step).Select(p => AddDesignerItem(p)).ToList();
 
 
         // The current step is added after its predecessors, so the arrange pass, which places
@@ -149,8 +149,8 @@ public class Navigator : Canvas
         // together; for example two predecessors take 0 and 1, and the first successor gets 2,
         // aligned right.
         int align = 0;
-        foreach (Control i in ps)
-            Children.Add(new NavigatorConnection(i as DesignerItem, dItem) { AlignLineRight = align++ % 2 == 0 });
+        foreach (DesignerItem predecessor in predecessors)
+            Children.Add(new NavigatorConnection(predecessor, dItem) { AlignLineRight = align++ % 2 == 0 });
 
         List<StepConnection>
             connections = CurrentStep.ConnectionList.ToList();
@@ -215,8 +215,7 @@ public class Navigator : Canvas
         if (step != null)
         {
             // Steps without a specific template fall back to the confirm step template.
-            UIElement tmpUI = Application.Current.Resources[TemplateHelper.GetTemplateForStep(step) ?? "Confirm_Template"] as UIElement;
-            dItem.Content = tmpUI;
+            dItem.Content = Application.Current.Resources[TemplateHelper.GetTemplateForStep(step) ?? "Confirm_Template"] as UIElement;
         }
 
         // The template must be applied before its named parts can be looked up; removing the
@@ -306,7 +305,7 @@ public class Navigator : Canvas
 
         // Paths are refreshed only after the base arrange, so they use the item positions set
         // above.
-        foreach (NavigatorConnection n in Children.OfType<NavigatorConnection>().Select(c => c)) n.UpdatePath();
+        foreach (NavigatorConnection n in Children.OfType<NavigatorConnection>()) n.UpdatePath();
 
         return result;
     }
@@ -319,8 +318,8 @@ public class Navigator : Canvas
 
         // Starting at minus the padding cancels the gap added after the last item; for example
         // items 40 and 60 high give -15+55+75 = 115, which is 40+15+60.
-        double width = -15;
-        double height = -15;
+        double width = -PADDING;
+        double height = -PADDING;
 
         foreach (UIElement u in Children.Cast<UIElement>().Where(c => !(c is NavigatorConnection)))
         {

@@ -50,31 +50,31 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.StepNavigator
             ConnectionGeometry = this.CreatePath(Source, Sink);
         }
 
-        private ConnectorInfo CreateConnectorInfo(Control src, bool isLeft)
+        private ConnectorInfo CreateConnectorInfo(Control item, bool isLeft)
         {
             // Items must have Canvas.Left and Canvas.Top set, or these come back NaN and so does
             // every computed point.
-            var srcPt = new Point(Canvas.GetLeft(src), Canvas.GetTop(src));
+            var topLeft = new Point(Canvas.GetLeft(item), Canvas.GetTop(item));
             // The source end sits 5 below the item's vertical centre and any other end 5 above.
             // For Top 100 and height 40, the source y is 125 and the sink y is 115.
             double yDelta = 5;
-            if (src != Source)
+            if (item != Source)
                 yDelta = -5;
 
             return new ConnectorInfo
             {
-                DesignerItemLeft = srcPt.X,
-                DesignerItemTop = srcPt.Y,
-                DesignerItemSize = new Size(src.ActualWidth, src.ActualHeight),
-                Position = new Point(srcPt.X + (isLeft ? -10 : src.ActualWidth + 10), srcPt.Y + yDelta + (src.ActualHeight - (src.ActualHeight / 2))),
+                DesignerItemLeft = topLeft.X,
+                DesignerItemTop = topLeft.Y,
+                DesignerItemSize = new Size(item.ActualWidth, item.ActualHeight),
+                Position = new Point(topLeft.X + (isLeft ? -10 : item.ActualWidth + 10), topLeft.Y + yDelta + (item.ActualHeight - (item.ActualHeight / 2))),
                 Orientation = isLeft ? ConnectorOrientation.Left : ConnectorOrientation.Right
             };
         }
 
         private void UpdateAnchorPosition()
         {
-            Point ptSource, ptTangInverseSource;
-            ConnectionGeometry.GetPointAtFractionLength(0, out ptSource, out ptTangInverseSource);
+            Point ptSource, ptTangSource;
+            ConnectionGeometry.GetPointAtFractionLength(0, out ptSource, out ptTangSource);
 
             Point ptSink, ptTangSink;
             ConnectionGeometry.GetPointAtFractionLength(1, out ptSink, out ptTangSink);
@@ -86,11 +86,11 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.StepNavigator
             // The source tangent points into the path, so it is negated to make the source arrow
             // face back toward its item. Atan2 yields radians in (-π, π], converted to degrees for
             // a rotate transform.
-            AnchorAngleSource = Math.Atan2(-ptTangInverseSource.Y, -ptTangInverseSource.X) * (180 / Math.PI);
+            AnchorAngleSource = Math.Atan2(-ptTangSource.Y, -ptTangSource.X) * (180 / Math.PI);
             AnchorAngleSink = Math.Atan2(ptTangSink.Y, ptTangSink.X) * (180 / Math.PI);
             // Each end is moved 5 units further outward along its tangent, so both anchors sit
             // just beyond the line's ends.
-            ptSource.Offset(-ptTangInverseSource.X * 5, -ptTangInverseSource.Y * 5);
+            ptSource.Offset(-ptTangSource.X * 5, -ptTangSource.Y * 5);
             ptSink.Offset(ptTangSink.X * 5, ptTangSink.Y * 5);
             AnchorPositionSource = ptSource;
             AnchorPositionSink = ptSink;

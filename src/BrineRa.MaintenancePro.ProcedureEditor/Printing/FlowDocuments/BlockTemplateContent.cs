@@ -40,9 +40,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Printing.FlowDocuments
                 return;
             }
 
-            FrameworkContentElement block = Helpers.LoadDataTemplate(template);
-
-            Blocks.Add((Block)block);
+            Blocks.Add((Block)Helpers.LoadDataTemplate(template));
         }
 
         void OnTemplateChanged(DataTemplate dataTemplate)
