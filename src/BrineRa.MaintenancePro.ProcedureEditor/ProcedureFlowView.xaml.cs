@@ -57,7 +57,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
             var clipboardData = JsonConvert.SerializeObject
                 (SelectionService.CurrentSelection.Where(c => c.DataContext is IProcedureStep)
                                                   .Select(c => c.DataContext as IProcedureStep)
-                                                  .Select(i => (Guid?)i?.ID).ToList(), Formatting.Indented);
+                                                  .Select(i => i?.ID).ToList(), Formatting.Indented);
 
             Clipboard.SetData(JsonDataFormat.Name, clipboardData);
         }
@@ -238,7 +238,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
         {
             // The selection is captured before layout clears the canvas and selection, then
             // restored once the elements exist again.
-            var obj = SelectedObject;
+            var selectedObject = SelectedObject;
 
             // Unloaded saved the layout and stopped listening to the model, which may have dropped
             // connections since; every Loaded lays the procedure out again from the model.
@@ -247,9 +247,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
                 LayoutProcedure();
             }
 
-            if (obj != null)
+            if (selectedObject != null)
             {
-                SelectedObject = obj;
+                SelectedObject = selectedObject;
             }
 
             // The save and refresh events are static on Procedure. They are subscribed on Loaded
@@ -310,15 +310,13 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
                 //If we're loading, don't add a step
                 if (_pendingLoad) return;
 
-                var connection = conn;
-
                 // A connection element added by the user becomes a model connection. The model's
                 // connection ID is reused from the element, so later removes and anchors match.
-                var startStep = CurrentProcedure[connection.Source.ParentDesignerItem.ID];
+                var startStep = CurrentProcedure[conn.Source.ParentDesignerItem.ID];
                 try
                 {
-                    var condition = CurrentProcedure.AddConnection(startStep.ID, connection.Sink.ParentDesignerItem.ID, null, connection.ID);
-                    conn.DataContext = condition;
+                    var stepConnection = CurrentProcedure.AddConnection(startStep.ID, conn.Sink.ParentDesignerItem.ID, null, conn.ID);
+                    conn.DataContext = stepConnection;
                 }
                 catch (MaxConnectionsReachedException ex)
                 {
@@ -353,9 +351,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
 
             if (e.ObjectRemoved is DesignerItem designerItem)
             {
-                var id = designerItem.ID;
                 // Removing a step element from the canvas removes the step from the procedure.
-                CurrentProcedure.RemoveStep(id);
+                CurrentProcedure.RemoveStep(designerItem.ID);
             }
         }
 
@@ -430,10 +427,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
                 oldProcedure.ConnectionsChanged -= ((ProcedureFlowView)d).CurrentProcedure_ConnectionsChanged;
             if (e.NewValue != null)
             {
-                var procedureFlowView = (ProcedureFlowView)d;
-                var procedure = (Procedure)e.NewValue;
-
-                procedureFlowView._activeProcedure = procedure;
+                ((ProcedureFlowView)d)._activeProcedure = (Procedure)e.NewValue;
             }
         }
         #region Error Highlighting
@@ -529,12 +523,12 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
                 if (step != null)
                 {
                     var data = step.DesignerData;
-                    var sink = conn.ID;
+                    var connectionId = conn.ID;
                     var sinkAnchor = conn.Sink.Name;
                     var sourceAnchor = conn.Source.Name;
 
-                    if (!data.ConnectionAnchors.ContainsKey(sink))
-                        data.ConnectionAnchors.Add(sink, sourceAnchor + "|" + sinkAnchor);
+                    if (!data.ConnectionAnchors.ContainsKey(connectionId))
+                        data.ConnectionAnchors.Add(connectionId, sourceAnchor + "|" + sinkAnchor);
                 }
             }            
         }
@@ -630,11 +624,11 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
         protected override void OnDrop(DragEventArgs e)
         {
             base.OnDrop(e);
-            var dragTarget = e.Data.GetData(typeof(DragObject)) as DragObject;
-            if (dragTarget == null)
+            var dragObject = e.Data.GetData(typeof(DragObject)) as DragObject;
+            if (dragObject == null)
                 return;
 
-            var procedureStep = (IProcedureStep)Activator.CreateInstance(dragTarget.ElementType, CurrentProcedure);
+            var procedureStep = (IProcedureStep)Activator.CreateInstance(dragObject.ElementType, CurrentProcedure);
             CurrentProcedure.AddStep(procedureStep);
 
             var control = (FrameworkElement)TemplateHelper.GetResource(TemplateHelper.GetTemplateForStep(procedureStep) ?? "Confirm_Template");
@@ -702,8 +696,8 @@ namespace BrineRa.MaintenancePro.ProcedureEditor
                 //Load all Steps
                 foreach (var step in CurrentProcedure.StepList)
                 {
-                    var procStep = this.AddElement(CurrentProcedure.GetStep(step));
-                    AssignErrors(procStep);
+                    var designerItem = this.AddElement(CurrentProcedure.GetStep(step));
+                    AssignErrors(designerItem);
                 }
 
                 //Load Connections

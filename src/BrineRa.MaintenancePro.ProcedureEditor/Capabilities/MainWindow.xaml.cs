@@ -110,8 +110,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Capabilities
                 // Only the presence of IsDefault counts, not its value. Default capabilities
                 // always start selected. Enum.Parse is case-sensitive and throws for an identifier
                 // that CapabilityType does not define.
-                var attribute = xCap.Attribute("IsDefault");
-                bool isDefault = attribute != null;
+                bool isDefault = xCap.Attribute("IsDefault") != null;
                 var identifierEnum = (CapabilityType)Enum.Parse(typeof(CapabilityType), xCap.Element("Identifier").Value);
 
                 Capabilities.Add(new WorkflowCapability()
@@ -165,7 +164,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Capabilities
             }
         }
 
-        private void OnSelectCapabilities(Object sender)
+        private void OnSelectCapabilities(Object parameter)
         {
             //do nothing specific
         }
@@ -176,7 +175,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Capabilities
         /// </summary>
         private void Devices_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var target = _lastSelected as SupportedDevice;
+            var target = _lastSelected;
             if (target != null)
             {
                 foreach (var cap in Capabilities)

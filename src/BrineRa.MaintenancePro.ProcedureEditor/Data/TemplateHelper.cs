@@ -103,7 +103,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
                     {
                         throw new Exception();
                     }
-                    return (binding as BindingExpression).ParentBinding;
+                    return binding.ParentBinding;
                 }
                 return base.ConvertTo(context, culture, value, destinationType);
             }
@@ -134,9 +134,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Data
                 // descriptor.
                 if (instance != null)
                 {
-                    ICustomTypeDescriptor fctd =
-                       new ItemsControlCustomTypeDescriptor(td);
-                    return fctd;
+                    return new ItemsControlCustomTypeDescriptor(td);
                 }
                 return td;
             }

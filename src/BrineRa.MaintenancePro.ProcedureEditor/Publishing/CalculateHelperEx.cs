@@ -13,8 +13,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 	{
 		public static string CalculateStepDisplayNumber(IProcedureStep currentStep)
 		{
-			IProcedureStep step = currentStep;
-			IStepCollection collection = step.Parent;
+			IStepCollection collection = currentStep.Parent;
 			List<string> numbers = new List<string>();
 			// Walks up through enclosing procedure steps, collecting their numbers from innermost
 			// to outermost; a top-level step has no such parent.
@@ -99,9 +98,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 			{
 				List<CalculateInstance> deferredSteps = new List<CalculateInstance>();
 
-				foreach (CalculateError step in CalculateStep(procedureStart, deferredSteps))
+				foreach (CalculateError error in CalculateStep(procedureStart, deferredSteps))
 				{
-					yield return step;
+					yield return error;
 				}
 
 				// The queue is first in, first out, and it grows while draining because
@@ -114,9 +113,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 					// steps are walked, through the recursive call below.
 					if (!currentStep.IsProcedure)
 					{
-						foreach (CalculateError step in CalculateStep(currentStep.StepToCalculate, deferredSteps))
+						foreach (CalculateError error in CalculateStep(currentStep.StepToCalculate, deferredSteps))
 						{
-							yield return step;
+							yield return error;
 						}
 					}
 
@@ -124,15 +123,15 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 					// procedure entry that CalculateStep queued for it.
 					if (currentStep.IsProcedure && (currentStep.StepToCalculate as Procedure) != null)
 					{
-						foreach (CalculateError step in InternalCalculate(currentStep.StepToCalculate as Procedure))
+						foreach (CalculateError error in InternalCalculate(currentStep.StepToCalculate as Procedure))
 						{
-							yield return step;
+							yield return error;
 						}
 					}
 				}
-				foreach (CalculateError step in ValidateProcedure(procedure))
+				foreach (CalculateError error in ValidateProcedure(procedure))
 				{
-					yield return step;
+					yield return error;
 				}
 			}
 
@@ -171,18 +170,15 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 				}
 				// Only the first connection of the primary type is followed inline; every other
 				// connection is queued below so branches are walked after the main chain.
-				var primaryLink = ((IConnectionList)step).ConnectionList
-					.Where(s => s.ConnectionType == ((IConnectionList)step).PrimaryConnectionType)
+				var primaryLink = step.ConnectionList
+					.Where(s => s.ConnectionType == step.PrimaryConnectionType)
 					.FirstOrDefault();
 
 				//Add other links to the queue to be processed later
-				var step1 = step;
-				// step1 is copied so the deferred lambdas see this step rather than the loop
-				// variable, which changes before the query is enumerated.
 				deferredSteps.AddRange(
-					((IConnectionList)step).ConnectionList
-					.Select(s => new { s = s, stepObj = step1.Parent.GetStep(s.SinkConnection) })
-					.Where(c => c.s.ConnectionType != ((IConnectionList)step1).PrimaryConnectionType)
+					step.ConnectionList
+					.Select(s => new { s = s, stepObj = step.Parent.GetStep(s.SinkConnection) })
+					.Where(c => c.s.ConnectionType != step.PrimaryConnectionType)
 					.Select(c => new CalculateInstance()
 					{
 						StepToCalculate = c.stepObj
@@ -217,7 +213,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 
 
 			//Make sure we have a terminate group step
-			if (!procedure.OfType<TerminateGroupStep>().Select(s => s).Any())
+			if (!procedure.OfType<TerminateGroupStep>().Any())
 			{
 				yield return new CalculateError(procedure.ID, CalculateError.CalculateErrorType.Procedure, false, ErrorCode.NoTerminators)
 				{
@@ -234,7 +230,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 		private static IEnumerable<CalculateError> ValidateStep(IProcedureStep step)
 		{
 			//Check Max connections
-			if (((IConnectionList)step).ConnectionCount < (((IConnectionList)step).MaxConnections ?? 0))
+			if (step.ConnectionCount < (step.MaxConnections ?? 0))
 			{
 				yield return new CalculateError(step, CalculateError.CalculateErrorType.Connections,
 					ErrorCode.NotEnoughConnections);
@@ -256,19 +252,18 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 			}
 
 			// A step that allows no connections has nothing further to check.
-			if (((IConnectionList)step).MaxConnections == 0)
+			if (step.MaxConnections == 0)
 			{
 				yield break;
 			}
 
 			// Each type in ConnectionTypeOrder must occur exactly once: none gives MissingConnection,
 			// more than one gives MultipleConnections.
-			if (((IConnectionList)step).ConnectionTypeOrder != null && ((IConnectionList)step).MaxConnections > 0)
+			if (step.ConnectionTypeOrder != null && step.MaxConnections > 0)
 			{
-				foreach (string connectionType in ((IConnectionList)step).ConnectionTypeOrder)
+				foreach (string connectionType in step.ConnectionTypeOrder)
 				{
-					string type = connectionType;
-					var conns = ((IConnectionList)step).ConnectionList.Where(i => i.ConnectionType == type).ToArray();
+					var conns = step.ConnectionList.Where(i => i.ConnectionType == connectionType).ToArray();
 
 					//The connection type should have exactly one instance per connection type
 					if (!conns.Any())
@@ -291,12 +286,12 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 				}
 			}
 
-			if (((IConnectionList)step).ConnectionTypeOrder == null)
+			if (step.ConnectionTypeOrder == null)
 			{
 				yield break;
 			}
 
-			string[] connectionTypes = ((IConnectionList)step).ConnectionTypeOrder as string[] ?? ((IConnectionList)step).ConnectionTypeOrder.ToArray();
+			string[] connectionTypes = step.ConnectionTypeOrder as string[] ?? step.ConnectionTypeOrder.ToArray();
 			if (!connectionTypes.Any())
 			{
 				yield break;
@@ -304,7 +299,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 
 			// If the primary type appears in the order, the primary connection is valid and
 			// nothing is left to report.
-			if (connectionTypes.Contains(((IConnectionList)step).PrimaryConnectionType))
+			if (connectionTypes.Contains(step.PrimaryConnectionType))
 			{
 				yield break;
 			}
@@ -315,7 +310,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 			{
 				// A decision step with a connection lacking a type gets MissingConnection and never
 				// ConnectionMismatch.
-				if (((IConnectionList)step).ConnectionList.Any(i => string.IsNullOrEmpty(i.ConnectionType)))
+				if (step.ConnectionList.Any(i => string.IsNullOrEmpty(i.ConnectionType)))
 				{
 					yield return new CalculateError(step, CalculateError.CalculateErrorType.Connections,
 						ErrorCode.MissingConnection);
@@ -362,7 +357,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
 				}
 
 				//This step should not branch
-				if (((IConnectionList)step).MaxConnections > 1)
+				if (step.MaxConnections > 1)
 				{
 					yield return new CalculateError(step, CalculateError.CalculateErrorType.Report, ErrorCode.FormMultipleOutcome);
 				}

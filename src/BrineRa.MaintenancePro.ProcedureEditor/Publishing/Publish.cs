@@ -15,14 +15,13 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
         private const string WORKFLOW_ZIP_NAME = "workflow.xml";
 
         /// <summary>
-        /// Extracts into the folder fileToSave and renames the workflow.xml entry to the folder
+        /// Extracts into the folder destinationDirectory and renames the workflow.xml entry to the folder
         /// name plus ".mpw". For example, "C:\Jobs\Pump" gives "C:\Jobs\Pump\Pump.mpw", which is
         /// the returned path.
         /// </summary>
-        public static string ExtractZip(Stream zipStream, string fileToSave)
+        public static string ExtractZip(Stream zipStream, string destinationDirectory)
         {
-            var fileName = Path.GetFileName(fileToSave) + ".mpw";
-            var destinationDirectory = fileToSave;
+            var fileName = Path.GetFileName(destinationDirectory) + ".mpw";
 
             // Workflow_Resources is created only when the destination folder is new.
             if (!Directory.Exists(destinationDirectory))
@@ -43,8 +42,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
             {
                 foreach (ZipArchiveEntry entry in archive.Entries)
                 {
-                    var fullFileName = fileToSave;
-                    fullFileName = Path.GetFullPath(Path.Combine(fullFileName, entry.FullName == WORKFLOW_ZIP_NAME ? fileName : entry.FullName));
+                    var fullFileName = Path.GetFullPath(Path.Combine(destinationDirectory, entry.FullName == WORKFLOW_ZIP_NAME ? fileName : entry.FullName));
 
                     // An entry that resolves outside the destination, such as "..\x", stops
                     // extraction with an IOException. Entries extracted before it stay on disk.
@@ -92,9 +90,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
                         // Assets with no file on disk are skipped.
                         if (File.Exists(resourcePath))
                         {
-                            ZipArchiveEntry entry2 = archive.CreateEntry(Path.Combine("Workflow_Resources", Path.GetFileName(resourcePath)), CompressionLevel.Optimal);
+                            ZipArchiveEntry resourceEntry = archive.CreateEntry(Path.Combine("Workflow_Resources", Path.GetFileName(resourcePath)), CompressionLevel.Optimal);
 
-                            using (Stream entryStream = entry2.Open())
+                            using (Stream entryStream = resourceEntry.Open())
                             {
                                 using (Stream source = File.OpenRead(resourcePath))
                                 {
