@@ -15,9 +15,9 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Publishing
         private const string WORKFLOW_ZIP_NAME = "workflow.xml";
 
         /// <summary>
-        /// Extracts into the folder destinationDirectory and renames the workflow.xml entry to the folder
-        /// name plus ".mpw". For example, "C:\Jobs\Pump" gives "C:\Jobs\Pump\Pump.mpw", which is
-        /// the returned path.
+        /// Extracts into the folder destinationDirectory and renames the workflow.xml entry to the
+        /// folder name plus ".mpw". For example, "C:\Jobs\Pump" gives "C:\Jobs\Pump\Pump.mpw",
+        /// which is the returned path.
         /// </summary>
         public static string ExtractZip(Stream zipStream, string destinationDirectory)
         {
