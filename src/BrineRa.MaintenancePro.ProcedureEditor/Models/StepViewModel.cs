@@ -143,8 +143,7 @@ namespace BrineRa.MaintenancePro.ProcedureEditor.Models
         }
 
         /// <summary>
-        /// assetName is the asset name. Only the step's reference is removed; the file stays in the
-        /// resource folder.
+        /// Only the step's reference is removed; the file stays in the resource folder.
         /// </summary>
         private void OnDeleteAsset(object assetName)
         {
